@@ -54,6 +54,7 @@ namespace card.io.veldebex {
         List<string> playerUnusedCard = new List<string>();
         List<string> oppUnusedCard = new List<string>();
         List<string> wordsToFetch = new List<string>();
+        [SerializeField]
         string dictionaryUrl = "https://dictionary.example/dictionary/web/v1/dictionary/find-word";
 
         [SerializeField]

@@ -1,0 +1,94 @@
+// Stand-in for Firebase (Firebase, Firebase.DynamicLinks): dependencies are always available, and the
+// host's `link` command delivers a received dynamic link.
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Stubs;
+
+namespace Firebase
+{
+    public enum DependencyStatus { Available, UnavailableOther }
+
+    public class FirebaseApp
+    {
+        public static Task<DependencyStatus> CheckAndFixDependenciesAsync()
+        {
+            return Task.FromResult(DependencyStatus.Available);
+        }
+    }
+}
+
+namespace Firebase.DynamicLinks
+{
+    public class ReceivedDynamicLink
+    {
+        public Uri Url { get; internal set; }
+    }
+
+    public class ReceivedDynamicLinkEventArgs : EventArgs
+    {
+        public ReceivedDynamicLink ReceivedDynamicLink { get; internal set; }
+    }
+
+    /// <summary>
+    /// A link opened before anyone subscribes is held, as the link that launched the app is, and
+    /// handed to the first handler. Handlers run on the loop's thread.
+    /// </summary>
+    public static class DynamicLinks
+    {
+        class State
+        {
+            public EventHandler<ReceivedDynamicLinkEventArgs> handlers;
+            public List<string> held = new List<string>();
+        }
+
+        public static event EventHandler<ReceivedDynamicLinkEventArgs> DynamicLinkReceived
+        {
+            add
+            {
+                World world = World.Current;
+                world.Post(() =>
+                {
+                    State state = world.Service<State>();
+                    state.handlers += value;
+                    foreach (string url in state.held)
+                    {
+                        Raise(state, url);
+                    }
+                    state.held.Clear();
+                });
+            }
+            remove
+            {
+                World world = World.Current;
+                world.Post(() => world.Service<State>().handlers -= value);
+            }
+        }
+
+        /// <summary>
+        /// The device opens a link (the host's `link` command).
+        /// </summary>
+        public static void Open(string url)
+        {
+            World world = World.Current;
+            world.Post(() =>
+            {
+                State state = world.Service<State>();
+                if (state.handlers == null)
+                {
+                    state.held.Add(url);
+                }
+                else
+                {
+                    Raise(state, url);
+                }
+            });
+        }
+
+        static void Raise(State state, string url)
+        {
+            var args = new ReceivedDynamicLinkEventArgs() { ReceivedDynamicLink = new ReceivedDynamicLink() { Url = new Uri(url) } };
+            state.handlers(null, args);
+        }
+    }
+}
