@@ -75,7 +75,7 @@ public class loginPage : MonoBehaviour
             var dependencyStatus = task.Result;
             if (dependencyStatus == Firebase.DependencyStatus.Available)
             {
-               
+                DynamicLinks.DynamicLinkReceived += OnDynamicLink;
             }
             else
             {
@@ -83,6 +83,19 @@ public class loginPage : MonoBehaviour
                   "Could not resolve all Firebase dependencies: {0}", dependencyStatus));
             }
         });
+    }
+
+    /// <summary>
+    /// An invite link ends in "room" + number + level: the room to join, then its level digit.
+    /// </summary>
+    void OnDynamicLink(object sender, System.EventArgs args)
+    {
+        string link = ((ReceivedDynamicLinkEventArgs)args).ReceivedDynamicLink.Url.OriginalString;
+        string room = link.Substring(link.LastIndexOf('/') + 1);
+        PlayerPrefs.SetString("personalGame", room.Substring(0, room.Length - 1));
+        PlayerPrefs.SetFloat("currentLevel", float.Parse(room.Substring(room.Length - 1)));
+        PlayerPrefs.SetString("fromDynamic", "true");
+        SceneManager.LoadScene("mainGame");
     }
 
     public void openScene(string sceneName)

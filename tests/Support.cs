@@ -44,6 +44,18 @@ public static class Device
         }
     }
 
+    /// <summary>Steps the device until done() holds, giving worker threads (task continuations)
+    /// real time to run between frames.</summary>
+    public static void Until(this Host host, Func<bool> done, float seconds = 5)
+    {
+        for (int i = 0; i < seconds / Host.FrameTime && !done(); i++)
+        {
+            System.Threading.Thread.Sleep(2);
+            host.Frame(Host.FrameTime);
+        }
+        Assert.True(done());
+    }
+
     public static string Pref(this Host host, string key)
     {
         host.World.Enter();

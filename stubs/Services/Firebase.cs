@@ -85,8 +85,19 @@ namespace Firebase.DynamicLinks
             });
         }
 
+        /// <summary>
+        /// A long dynamic link carries its deep link in the "link" parameter; that is what arrives.
+        /// </summary>
         static void Raise(State state, string url)
         {
+            Uri uri = new Uri(url);
+            foreach (string pair in uri.Query.TrimStart('?').Split('&'))
+            {
+                if (pair.StartsWith("link="))
+                {
+                    url = Uri.UnescapeDataString(pair.Substring(5));
+                }
+            }
             var args = new ReceivedDynamicLinkEventArgs() { ReceivedDynamicLink = new ReceivedDynamicLink() { Url = new Uri(url) } };
             state.handlers(null, args);
         }
