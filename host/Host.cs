@@ -151,6 +151,7 @@ public class Host
                     return "ok";
                 case "quit":
                     quit = true;
+                    World.End();
                     return "bye";
                 default:
                     return "error: unknown command " + words[0];

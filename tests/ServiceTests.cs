@@ -109,6 +109,7 @@ public class ServiceTests
         Assert.Contains("/" + room + "3&", link);
         inviter.Run("wait 0.1");
         Assert.Equal("mainGame", inviter.World.SceneName);
+        inviter.Run("quit");
 
         Host friend = Device.Start(servers, "--scene", "loginPage", "--relay", "127.0.0.1:1");
         friend.Run("link " + link);

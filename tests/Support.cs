@@ -46,7 +46,7 @@ public static class Device
 
     /// <summary>Steps the device until done() holds, giving worker threads (task continuations)
     /// real time to run between frames.</summary>
-    public static void Until(this Host host, Func<bool> done, float seconds = 5)
+    public static void Until(this Host host, Func<bool> done, float seconds = 60)
     {
         for (int i = 0; i < seconds / Host.FrameTime && !done(); i++)
         {

@@ -85,6 +85,12 @@ namespace Stubs
 
         public void Post(Action a) => posted.Enqueue(a);
 
+        /// <summary>The device ends (as its process would): services that hold connections let them go.</summary>
+        public void End()
+        {
+            lock (services) foreach (var s in services.Values) (s as IDisposable)?.Dispose();
+        }
+
         public void Track(Task t) { lock (tracked) tracked.Add(t); }
 
         public void PressKey(KeyCode key) { lock (keysPressed) keysPressed.Add(key); }

@@ -18,7 +18,7 @@ namespace Photon.Pun
 {
     // Relay messages are read on a background thread into a queue; PhotonHandler's Update handles them on the loop thread.
     // Every request is tracked (World.Track) until the relay's reply is queued; events are acknowledged once queued.
-    internal sealed class PhotonClient
+    internal sealed class PhotonClient : IDisposable
     {
         public string NickName = "", GameVersion;
         public bool SyncScene;
@@ -55,6 +55,19 @@ namespace Photon.Pun
                 inbox.Enqueue(new JsonObject { ["op"] = "connected" });
             }));
             return true;
+        }
+
+        // The device ended: the relay sees the connection close, as when the app's process exits.
+        // Leaving first: the relay's reply comes once the others have the news, so they settle.
+        public void Dispose()
+        {
+            if (Room != null && Request(new JsonObject { ["op"] = "leave" }))
+            {
+                TaskCompletionSource<bool> done;
+                lock (waiting) waiting.TryGetValue(nextId, out done);
+                done?.Task.Wait(TimeSpan.FromSeconds(10));
+            }
+            tcp?.Close();
         }
 
         public bool Request(JsonObject msg)
@@ -97,10 +110,11 @@ namespace Photon.Pun
             lock (waiting) { foreach (var w in waiting.Values) w.TrySetResult(false); waiting.Clear(); }
         }
 
-        // Loop thread: handles what the relay sent.
+        // Loop thread: handles what the relay sent before this frame's turn (an answer to a request
+        // made in a callback waits for the next frame, as a network round trip would).
         public void Drain()
         {
-            while (inbox.TryDequeue(out var m))
+            for (int n = inbox.Count; n > 0 && inbox.TryDequeue(out var m); n--)
             {
                 switch ((string)m["op"])
                 {
