@@ -367,7 +367,7 @@ namespace card.io.veldebex
         public void ioClicked(string cardString, string cardPos, string surrender1, string life)
         {
             Debug.Log(life+"ioclickLaunch");
-            photonView.RPC("ioClickedReceiver", RpcTarget.All, cardString, cardPos, PlayerPrefs.GetString("currentPlayer"), surrender1, life);
+            photonView.RPC("ioClickedReceiver", RpcTarget.All, cardString, cardPos, PlayerPrefs.GetString("playerName"), surrender1, life);
         }
 
         public void restartLevel()

@@ -649,7 +649,7 @@ namespace card.io.veldebex
                     StartCoroutine(setGroupImg(groupImg[i],allGroup[i][0],1.04f * allGroup[i].Count));
                 }
 
-                selectedCard.Clear();
+                changeSelectStatus();
                 lifeSetNew = "true";
             }
         }
@@ -685,7 +685,7 @@ namespace card.io.veldebex
                 }
                 allGroup.Add(groupCard);
                 resetGroup();
-                selectedCard.Clear();
+                changeSelectStatus();
                 specialSelected = false;
             }
         }

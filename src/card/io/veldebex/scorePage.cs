@@ -257,15 +257,15 @@ namespace card.io.veldebex {
                         string[] dictVal = tempVal.Split(new string[] { "\"word_description\":\"" }, StringSplitOptions.RemoveEmptyEntries);
                         string[] dVal = dictVal[1].Split(new string[] { "\",\"" }, StringSplitOptions.RemoveEmptyEntries);
 
-                        // Dictionary.Add throws if the same word appears twice in one round, e.g.
-                        // both players forming the same word.
-                        allWord.GetComponent<words>().fetchedWords.Add(word, dVal[0] + string.Empty);
+                        // Indexed, so a word that comes twice in one round (both players forming
+                        // it, or two groups alike) overwrites rather than throws.
+                        allWord.GetComponent<words>().fetchedWords[word] = dVal[0] + string.Empty;
 
                         string[] wordTp = tempVal.Split(new string[] { "\"word_type\":\"" }, StringSplitOptions.RemoveEmptyEntries);
                         string[] tVal = wordTp[1].Split(new string[] { "\",\"" }, StringSplitOptions.RemoveEmptyEntries);
                         // Type is keyed as word + "Type" so getMeaning can look it up from the
                         // button name.
-                        allWord.GetComponent<words>().fetchedWordType.Add(word + "Type", tVal[0]);
+                        allWord.GetComponent<words>().fetchedWordType[word + "Type"] = tVal[0];
                     }
                 }
 
@@ -327,6 +327,7 @@ namespace card.io.veldebex {
                     Transform tempMean = Instantiate(meaningBtn.transform, transform);
                     tempMean.name = wordToCheck;
                     tempMean.transform.localPosition = new Vector2(refVal, meaningBtn.transform.localPosition.y);
+                    tempMean.gameObject.SetActive(true);
 
                     groupImg[num2].transform.DOLocalMoveX(refVal, 0.3f);
                     // Scaled to the group's card count after the move finishes, so a 3-card group
@@ -401,6 +402,7 @@ namespace card.io.veldebex {
                     tempMean.name = wordToCheck;
                     // Opponent buttons use a fixed y of 212 rather than the template's y.
                     tempMean.transform.localPosition = new Vector2(refVal, 212f);
+                    tempMean.gameObject.SetActive(true);
 
                     oppGroupImg[num4].transform.DOLocalMoveX(refVal, 0.3f);
                     oppGroupImg[num4].transform.DOScaleX((tempEndPos - tempStartPos), 0.3f).SetDelay(0.3f);
@@ -607,13 +609,15 @@ namespace card.io.veldebex {
         }
 
         /// <summary>
-        /// Increments roundWon on every popup, whether the result is a win or a loss.
+        /// Increments roundWon only when the result is a win.
         /// </summary>
         private void openCoinPop(float val, string wl) {
             coinPop.SetActive(true);
 
             float roundWonVal = float.Parse(PlayerPrefs.GetString("roundWon"));
-            roundWonVal++;
+            if (wl == "win") {
+                roundWonVal++;
+            }
             PlayerPrefs.SetString("roundWon", roundWonVal + string.Empty);
 
             if (wl == "win") {
