@@ -27,9 +27,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
-        public void RemoveAllListeners() => listeners.Clear();
-        public int GetPersistentEventCount() => m_PersistentCalls.Count;
 
         public void AddPersistentListener(Object target, string method, params object[] args)
         {
