@@ -63,10 +63,8 @@ namespace UnityEngine
     {
         static PlayerPrefsStore Store => World.Require().Prefs;
         public static float GetFloat(string key, float defaultValue = 0f) => Store.Get(key, defaultValue);
-        public static int GetInt(string key, int defaultValue = 0) => Store.Get(key, defaultValue);
         public static string GetString(string key, string defaultValue = "") => Store.Get(key, defaultValue);
         public static void SetFloat(string key, float value) => Store.Set(key, value);
-        public static void SetInt(string key, int value) => Store.Set(key, value);
         public static void SetString(string key, string value) => Store.Set(key, value ?? "");
         public static bool HasKey(string key) => Store.Has(key);
         public static void DeleteKey(string key) => Store.Delete(key);
@@ -100,7 +98,7 @@ namespace Stubs
                 if (p.Length != 3) continue;
                 string key = Unescape(p[1]), v = Unescape(p[2]);
                 values[key] = p[0] == "f" ? float.Parse(v, CultureInfo.InvariantCulture)
-                    : p[0] == "i" ? int.Parse(v, CultureInfo.InvariantCulture) : (object)v;
+                    : (object)v;
             }
         }
 
@@ -116,7 +114,7 @@ namespace Stubs
             lock (values)
                 foreach (var kv in values)
                 {
-                    var type = kv.Value is float ? "f" : kv.Value is int ? "i" : "s";
+                    var type = kv.Value is float ? "f" : "s";
                     var text = kv.Value is float f ? f.ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(kv.Value, CultureInfo.InvariantCulture);
                     sb.Append(type).Append('\t').Append(Escape(kv.Key)).Append('\t').Append(Escape(text)).Append('\n');
                 }

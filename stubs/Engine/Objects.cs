@@ -115,7 +115,6 @@ namespace UnityEngine
                 if (value) Lifecycle.Wake(this); else Lifecycle.Sleep(this, false);
             }
         }
-        public bool isActiveAndEnabled => IsLive;
         internal bool IsLive => onEnabled && !destroyed && go.activeInHierarchy;
 
         static readonly ConcurrentDictionary<(Type, string), MethodInfo> methods = new ConcurrentDictionary<(Type, string), MethodInfo>();

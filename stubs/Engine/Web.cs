@@ -12,20 +12,16 @@ namespace UnityEngine.Networking
     public class DownloadHandler
     {
         public string text { get; internal set; } = "";
-        public byte[] data { get; internal set; } = new byte[0];
     }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
     }
 
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
-        public string url { get; }
-        public string method { get; }
+        readonly string url, method;
         public string error { get; private set; }
-        public long responseCode { get; private set; }
         public bool isDone { get; private set; }
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
         readonly byte[] body;
@@ -41,7 +37,7 @@ namespace UnityEngine.Networking
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            var op = new UnityWebRequestAsyncOperation { webRequest = this };
+            var op = new UnityWebRequestAsyncOperation();
             var w = World.Require();
             var task = Loopback.Fetch(url, () =>
             {
@@ -56,18 +52,14 @@ namespace UnityEngine.Networking
             }).ContinueWith(t =>
             {
                 var r = t.Result;
-                responseCode = r.code;
                 error = r.error;
-                downloadHandler.data = r.bytes ?? new byte[0];
-                downloadHandler.text = Encoding.UTF8.GetString(downloadHandler.data);
+                downloadHandler.text = Encoding.UTF8.GetString(r.bytes ?? new byte[0]);
                 isDone = true;
                 op.done = true;
             }, TaskContinuationOptions.ExecuteSynchronously);
             w.Track(task);
             return op;
         }
-
-        public void Dispose() { }
     }
 
     internal static class Loopback
@@ -101,7 +93,6 @@ namespace UnityEngine
     public class WWW : CustomYieldInstruction
     {
         volatile bool done;
-        public string url { get; }
         public string error { get; private set; }
         public byte[] bytes { get; private set; } = new byte[0];
         public int bytesDownloaded => bytes.Length;
@@ -111,7 +102,6 @@ namespace UnityEngine
 
         public WWW(string url)
         {
-            this.url = url;
             var task = Networking.Loopback.Fetch(url, () => new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, url)).ContinueWith(t =>
             {
                 error = t.Result.error;
