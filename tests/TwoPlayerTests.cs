@@ -157,6 +157,37 @@ public class TwoPlayerTests : IDisposable
     }
 
     [Fact]
+    public void PlayersWhoLeaveTheMatchScreenMeetAgainWhenTheyPlayAgain()
+    {
+        Meet(out Host a, out Host b);
+        foreach (Host h in new[] { a, b })
+        {
+            Ok(h, "click Canvas/matchScreen/backBtn");
+            Device.Wait(1, a, b);
+            Assert.Equal("splashScreen", h.World.SceneName);
+        }
+        foreach (Host h in new[] { a, b })
+        {
+            h.World.Enter();
+            Assert.False(PhotonNetwork.InRoom);
+        }
+
+        foreach (Host h in new[] { a, b })
+        {
+            Ok(h, "click Canvas/home/playBtn");
+            Device.Wait(0.1f, h);
+            Ok(h, "drag Canvas/levels -80 0");
+            Ok(h, "click Canvas/playBtn");
+            Device.Wait(1, a, b);
+        }
+        Assert.Equal(new[] { "player1", "player2" }, new[] { a.Pref("playerName"), b.Pref("playerName") });
+        Assert.Equal("Ann", Text(b, "Canvas/matchScreen/player2Text"));
+        Device.Wait(12.5f, a, b);
+        Assert.Equal(9, Cards(a, "playerCardCont"));
+        Assert.Equal(9, Cards(b, "playerCardCont"));
+    }
+
+    [Fact]
     public void PlayersOnOtherLevelsDoNotMeetAndLeaveAfterThreeMinutesAlone()
     {
         Host a = Player("Ann", 240), b = Player("Bo", 250);

@@ -56,6 +56,13 @@ namespace card.io.veldebex
         public override void OnConnectedToMaster()
         {
             Debug.Log("PUN Basics Tutorial/Launcher: OnConnectedToMaster() was called by PUN");
+            // Back on the master server after leaveThisRoom: leaveTheRoom loads the splash scene,
+            // so no new join is started.
+            if (!roomLeft)
+            {
+                roomLeft = true;
+                return;
+            }
             if (!PhotonNetwork.InRoom)
                 {
                     roomLeft = true;
