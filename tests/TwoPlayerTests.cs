@@ -319,24 +319,24 @@ public class TwoPlayerTests : IDisposable
     // ---- an opponent who leaves ----
 
     [Fact]
-    public void WhenTheOpponentQuitsTheTurnCheckShowsTheWin()
+    public void WhenTheOpponentQuitsTheTurnCheckShowsTheWinOnce()
     {
         Match(out Host a, out Host b);
         float played = float.Parse(a.Pref("gamePlayed")), won = float.Parse(a.Pref("gameWon"));
-        Ok(a, "click Canvas/game/closedCardPile");
-        Ok(a, "click " + Hand + "9");
-        Ok(a, "click " + Hand + "9/dropBtn");
-        Device.Wait(1, a, b);
-        Turn("player2", a, b);
+        string[] achievement = a.Pref("achievement").Split(',');
+        achievement[2] = float.Parse(achievement[2]) + 1 + "";  // a win at level 5
+        Turn("player1", a, b);
         Assert.Equal("bye", b.Run("quit"));
 
         Device.Wait(25, a);
         Assert.Null(a.Find("Canvas/winnerPop"));
         Device.Wait(10, a);
         Assert.NotNull(a.Find("Canvas/winnerPop"));
+        Device.Wait(31, a);
         Assert.Equal(202f, a.PrefFloat("points"));
         Assert.Equal(played + 1, float.Parse(a.Pref("gamePlayed")));
         Assert.Equal(won + 1, float.Parse(a.Pref("gameWon")));
+        Assert.Equal(string.Join(",", achievement), a.Pref("achievement"));
         Ok(a, "click Canvas/winnerPop/homeBtn");
         Device.Wait(0.5f, a);
         Assert.Equal("splashScreen", a.World.SceneName);

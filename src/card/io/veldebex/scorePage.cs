@@ -561,9 +561,13 @@ namespace card.io.veldebex {
 
         /// <summary>
         /// Opponent leaving counts as a win: points are set to the 202 win threshold and won
-        /// statistics are updated as for a normal win.
+        /// statistics are updated as for a normal win. A game already decided (winnerPop
+        /// showing) is not counted again.
         /// </summary>
         public void opponentLeft() {
+            if (winnerPop.activeSelf) {
+                return;
+            }
             PlayerPrefs.SetFloat("points", (202f));
             winnerPop.SetActive(true);
 
