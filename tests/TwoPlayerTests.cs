@@ -216,7 +216,7 @@ public class TwoPlayerTests : IDisposable
     }
 
     [Fact]
-    public void AFriendWithTheInviteLinkJoinsTheInvitersRoomUntilItIsGone()
+    public void AFriendWithTheInviteLinkJoinsTheInvitersRoomUntilItIsGoneThenInvitesToOwnRoom()
     {
         Host a = Player("Ann", 240);
         Ok(a, "click Canvas/inviteBtn");
@@ -229,6 +229,14 @@ public class TwoPlayerTests : IDisposable
         Assert.Equal("player2", b.Pref("playerName"));
         Assert.Equal("Ann", Text(b, "Canvas/matchScreen/player2Text"));
         Assert.Equal("player2", Text(a, "Canvas/matchScreen/player2Text"));
+        Ok(b, "click Canvas/matchScreen/backBtn");
+        Device.Wait(1, a, b);
+        Ok(b, "click Canvas/home/playBtn");
+        Device.Wait(0.1f, b);
+        Ok(b, "click Canvas/inviteBtn");
+        Device.Wait(1, a, b);
+        Assert.Null(b.Find("Canvas/noRoom"));
+        Assert.Equal("player1", b.Pref("playerName"));
 
         Assert.Equal("bye", a.Run("quit"));
         Assert.Equal("bye", b.Run("quit"));

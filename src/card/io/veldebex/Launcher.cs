@@ -309,10 +309,12 @@ namespace card.io.veldebex
             playerNamesInRoom = PhotonNetwork.PlayerList.ToStringFull();
             Debug.Log(playerNamesInRoom);
             
-            // The personal room name is cleared once in a room, so a later join falls back to
-            // random matching.
+            // The personal room name and the invite link's "fromDynamic" flag are cleared once in
+            // a room, so a later join falls back to random matching and a later invite creates
+            // its room.
             PlayerPrefs.SetString("personalGame","noName");
             PlayerPrefs.DeleteKey("personalGame");
+            PlayerPrefs.DeleteKey("fromDynamic");
             
             // The client that finds two players on joining is the one that deals. It builds the
             // cards and sends them with both names to "player1", which echoes them back to
