@@ -245,6 +245,35 @@ public class RoundTests
         Assert.Equal(("1", "1", "1", "0"), (a.Pref("roundPlayed"), a.Pref("roundWon"), b.Pref("roundPlayed"), b.Pref("roundWon")));
     }
 
+    [Fact]
+    public void ALifeBrokenByADiscardIsScoredAsNoLife()
+    {
+        var (a, b) = Table();
+        Click(a, "Canvas/game/closedCardPile");
+        foreach (int i in new[] { 0, 1, 2 })
+        {
+            Click(a, Hand + i);
+        }
+        Click(a, "Canvas/game/lifeBtn");  // CAT
+        Device.Wait(0.5f, a, b);
+        Click(a, Hand + 0);
+        Click(a, Hand + "0/dropBtn");
+        Device.Wait(1, a, b);
+        Assert.Equal("Card_C", Img(a, "Canvas/game/discardPile/discard2").sprite.name);
+        Assert.False(On(a, "Canvas/game/discardPile/discard2/dropBtn"));
+
+        Click(b, "Canvas/game/closedCardPile");
+        Device.Wait(0.5f, a, b);
+        Click(b, Hand + 9);
+        Click(b, Hand + "9/dropBtn");
+        Device.Wait(1, a, b);
+        Click(a, "Canvas/game/closedCardPile");
+        Device.Wait(0.5f, a, b);
+        Click(a, "Canvas/game/ioButton");
+        Device.Wait(1, a, b);
+        Assert.Equal("-100", Text(a, "Canvas/scorePage/coinPop/coinText"));
+    }
+
     /// <summary>One device on the game scene (no relay), its score page shown and given both hands.</summary>
     Host Score(bool clicker, float points, string my, string myPos, string opp, string oppPos, string surrender, string life)
     {

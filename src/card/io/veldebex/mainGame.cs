@@ -337,7 +337,8 @@ namespace card.io.veldebex
         }
         /// <summary>
         /// Discards a hand card. Groups holding a card at or after the dropped slot are dissolved
-        /// first, because the slots after it shift down by one.
+        /// first, because the slots after it shift down by one. Losing group 0 also clears the
+        /// life flag.
         /// </summary>
         public void dropCard(GameObject whichCard)
         {
@@ -348,6 +349,10 @@ namespace card.io.veldebex
                     if (float.Parse(allGroup[j][i].name.Substring(10))>=float.Parse(whichCard.name.Substring(10)))
                     {
                         allGroup.Remove(allGroup[j]);
+                        if (j == 0)
+                        {
+                            lifeSetNew = "false";
+                        }
                         break;
                     }
                 }
@@ -361,6 +366,8 @@ namespace card.io.veldebex
                 whichCard.transform.DOScale(new Vector3(0.7f, 0.7f, 0.7f), 0.3f);
                 Transform changeBtn = whichCard.transform.Find("changeBtn");
                 changeBtn.gameObject.SetActive(false);
+                Transform dropBtn = whichCard.transform.Find("dropBtn");
+                dropBtn.gameObject.SetActive(false);
                 discardNumber++;
                 float playerNum = float.Parse(whichCard.name.Substring(10));
                 // Renames and slides later cards left one slot so names stay contiguous. Dropping
