@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Events.UnityEvent (runtime and persistent listeners) and, in Stubs, for Unity's EventTrigger.
+// Stand-in for UnityEngine.Events.UnityEvent (persistent listeners) and, in Stubs, for Unity's EventTrigger.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,9 +9,6 @@ using UnityEngine.Events;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
-
     [Serializable]
     public class PersistentCall
     {
@@ -24,10 +21,6 @@ namespace UnityEngine.Events
     public class UnityEvent
     {
         [SerializeField] internal List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
-        readonly List<UnityAction> listeners = new List<UnityAction>();
-
-        public void AddListener(UnityAction call) => listeners.Add(call);
-
         public void AddPersistentListener(Object target, string method, params object[] args)
         {
             m_PersistentCalls.Add(new PersistentCall { target = target, method = method, args = args ?? new object[0] });
@@ -37,7 +30,6 @@ namespace UnityEngine.Events
         {
             foreach (var p in m_PersistentCalls.ToList())
                 if (p.target) World.Run(() => Call(p));
-            foreach (var l in listeners.ToList()) World.Run(() => l());
         }
 
         static void Call(PersistentCall p)

@@ -55,7 +55,6 @@ namespace UnityEngine
                 if (c is Transform || c.destroyed) continue;
                 var nc = (Component)Activator.CreateInstance(c.GetType(), true);
                 go.Attach(nc);
-                if (c is Behaviour b) ((Behaviour)nc).isEnabled = b.isEnabled;
                 map[c] = nc;
             }
             foreach (var ch in src.transform.children)

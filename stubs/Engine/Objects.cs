@@ -48,7 +48,6 @@ namespace UnityEngine
         internal bool active = true, dontDestroy;
         public Transform transform { get; }
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] components) : this(name, true)
         {
             foreach (var t in components) AddComponent(t);
@@ -78,7 +77,6 @@ namespace UnityEngine
         internal void Attach(Component c) { c.go = this; components.Add(c); }
 
         public T GetComponent<T>() { foreach (var c in components) if (c is T t && !c.destroyed) return t; return default; }
-        public Component GetComponent(Type type) => components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
@@ -98,23 +96,11 @@ namespace UnityEngine
         public Transform transform => go.transform;
         public override string name { get => go.name; set => go.name = value; }
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
     }
 
     public class Behaviour : Component
     {
-        internal bool awoken, onEnabled, started, isEnabled = true;
-        public bool enabled
-        {
-            get => isEnabled;
-            set
-            {
-                if (isEnabled == value) return;
-                isEnabled = value;
-                if (!go.activeInHierarchy || !awoken) return;
-                if (value) Lifecycle.Wake(this); else Lifecycle.Sleep(this, false);
-            }
-        }
+        internal bool awoken, onEnabled, started;
         internal bool IsLive => onEnabled && !destroyed && go.activeInHierarchy;
 
         static readonly ConcurrentDictionary<(Type, string), MethodInfo> methods = new ConcurrentDictionary<(Type, string), MethodInfo>();
@@ -174,13 +160,13 @@ namespace UnityEngine
         {
             if (b.destroyed || !b.go.activeInHierarchy) return;
             if (!b.awoken) { b.awoken = true; b.Call("Awake"); }
-            if (b.isEnabled && !b.onEnabled && !b.destroyed && b.go.activeInHierarchy) { b.onEnabled = true; b.Call("OnEnable"); }
+            if (!b.onEnabled && !b.destroyed && b.go.activeInHierarchy) { b.onEnabled = true; b.Call("OnEnable"); }
         }
 
-        // Deactivation and destruction stop the coroutines; enabled = false does not.
-        internal static void Sleep(Behaviour b, bool stopCoroutines = true)
+        // Deactivation and destruction stop the coroutines.
+        internal static void Sleep(Behaviour b)
         {
-            if (stopCoroutines && b is MonoBehaviour m) m.StopAllCoroutines();
+            if (b is MonoBehaviour m) m.StopAllCoroutines();
             if (!b.onEnabled) return;
             b.onEnabled = false;
             b.Call("OnDisable");

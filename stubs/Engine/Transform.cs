@@ -30,7 +30,6 @@ namespace UnityEngine
         }
 
         public Transform parent { get => parentT; set => SetParent(value); }
-        public Transform root => parentT is null ? this : parentT.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
 
@@ -106,7 +105,7 @@ namespace UnityEngine
         {
             if (!go.activeSelf) return null;
             var c = go.GetComponent<Camera>();
-            if (c != null && c.enabled) return c;
+            if (c != null) return c;
             foreach (var ch in go.transform.children) if ((c = FindIn(ch.gameObject)) != null) return c;
             return null;
         }

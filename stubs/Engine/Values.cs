@@ -23,10 +23,8 @@ namespace UnityEngine
         public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator *(float d, Vector3 a) => a * d;
-        public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
         public static bool operator ==(Vector3 a, Vector3 b) => (a - b).magnitude < 1e-5f; // approximate, as in Unity
         public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
         public override bool Equals(object o) => o is Vector3 v && this == v;
@@ -67,7 +65,6 @@ namespace UnityEngine
     public static class Random
     {
         public static int Range(int min, int max) => min >= max ? min : World.Require().Rng.Next(min, max);
-        public static float Range(float min, float max) => min + (float)World.Require().Rng.NextDouble() * (max - min);
     }
 
     public static class Debug
@@ -81,7 +78,6 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float deltaTime => World.Require().DeltaTime;
         public static float time => World.Require().Time;
         public static float timeScale { get => World.Require().TimeScale; set => World.Require().TimeScale = value; }
     }
