@@ -34,9 +34,9 @@ public class achievement : MonoBehaviour
     private void OnEnable()
     {
         
-        // Progress is stored as one comma-separated string. Empty entries are dropped, so a
-        // doubled comma does not shift later values.
-        String[] anList = PlayerPrefs.GetString("achievement").Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+        // Progress is stored as one comma-separated string. Empty entries are kept, so a doubled
+        // comma does not shift later values.
+        String[] anList = PlayerPrefs.GetString("achievement").Split(new[] { "," }, StringSplitOptions.None);
         int num = 0;
         foreach (var a in anList)
         {

@@ -78,7 +78,8 @@ public class leaderboard : MonoBehaviour
                 playerScore.text = plscore[0] + "";
 
                 string[] scoreData=dataList.Split(new string[] { "\"rankList\":[{" }, System.StringSplitOptions.None);
-                string scoreList =scoreData[1].Substring(0, scoreData[1].Length - 4);
+                // An empty rank list has no "[{", so there is no entry to read.
+                string scoreList = scoreData.Length > 1 ? scoreData[1].Substring(0, scoreData[1].Length - 4) : string.Empty;
                 
                 Debug.Log(scoreList+"");
 
@@ -139,10 +140,11 @@ public class leaderboard : MonoBehaviour
                         string[] temparr=templist[i].Split(new string[] { "," }, System.StringSplitOptions.None);
                         Transform rank = newCont.Find("leaderPart/rank");
                         rank.GetComponent<Text>().text = temparr[0] + "";
+                        // Rank and score hold no comma, so a name with commas is everything between them.
                         Transform name = newCont.Find("leaderPart/playerName");
-                        name.GetComponent<Text>().text = temparr[1] + "";
+                        name.GetComponent<Text>().text = string.Join(",", temparr, 1, temparr.Length - 2) + "";
                         Transform score = newCont.Find("leaderPart/score");
-                        score.GetComponent<Text>().text = temparr[2] + "";
+                        score.GetComponent<Text>().text = temparr[temparr.Length - 1] + "";
 
                 }
 
@@ -153,6 +155,7 @@ public class leaderboard : MonoBehaviour
         {
             Debug.Log("WWW Error: " + request.error);
         }    
+        request.Dispose();
       
     }
 

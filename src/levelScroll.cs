@@ -63,14 +63,14 @@ public class levelScroll : MonoBehaviour
     {
         var www = new WWW(url);
         yield return www;
-        if (www.isDone)
+        if (www.isDone && www.error == null)
         {
             Debug.Log("waiting" + www.bytesDownloaded);
-            Texture2D texture = new Texture2D(100, 100);
-            texture = www.texture;
+            Texture2D texture = www.texture;
             profilePic.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2());
              profilePic.gameObject.SetActive(true);
         }
+        www.Dispose();
 
     }
     public void OnPointerDown()

@@ -8,6 +8,7 @@ using UnityEngine.SceneManagement;
 using System.Threading.Tasks;
 using Firebase;
 using Firebase.DynamicLinks;
+using Firebase.Extensions;
 using UnityEngine.Networking;
 
 public class loginPage : MonoBehaviour
@@ -147,6 +148,14 @@ public class loginPage : MonoBehaviour
     void GetFacebookData(IGraphResult result)
     {
 
+        // A failed graph request, or one without the name, returns to the login button as a
+        // cancelled login does.
+        if (result.ResultDictionary == null || !result.ResultDictionary.ContainsKey("name"))
+        {
+            fbBtn.gameObject.SetActive(true);
+            loader.SetActive(false);
+            return;
+        }
         string fbName = result.ResultDictionary["name"].ToString();
 
         Debug.Log("fbName: " + fbName);
@@ -163,15 +172,15 @@ public class loginPage : MonoBehaviour
         Debug.Log(picUrl);
         yield return www;
 
-        if (www.isDone)
+        if (www.isDone && www.error == null)
         {
             Debug.Log("waiting" + www.bytesDownloaded);
-            Texture2D texture = new Texture2D(100, 100);
-            texture = www.texture;
+            Texture2D texture = www.texture;
             profilePic.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2());
             profilePic.gameObject.SetActive(true);
             loader.SetActive(false);
         }
+        www.Dispose();
 
     }
 
@@ -223,6 +232,7 @@ public class loginPage : MonoBehaviour
         {
             Debug.Log("WWW Error: " + request.error);
         }    
+        request.Dispose();
         SceneManager.LoadScene("levelSelectPage");
     }
 
@@ -233,9 +243,10 @@ public class loginPage : MonoBehaviour
         List<string> abc=new List<string>();
         foreach(KeyValuePair<string, string> val1 in val)
         {
-          abc.Add("\""+val1.Key +"\""+":"+"\""+ val1.Value+"\"");
+          // Values are escaped as JSON strings, and the whole list for the query string.
+          abc.Add("\""+val1.Key +"\""+":"+"\""+ val1.Value.Replace("\\", "\\\\").Replace("\"", "\\\"")+"\"");
         }
-        url+=string.Join(",", abc.ToArray());
+        url+=System.Uri.EscapeDataString(string.Join(",", abc.ToArray()));
         url+="}";
         return url;
 
@@ -248,7 +259,9 @@ public class loginPage : MonoBehaviour
         GoogleSignIn.Configuration.UseGameSignIn = false;
         GoogleSignIn.Configuration.RequestIdToken = true;
         GoogleSignIn.Configuration.RequestProfile = true;
-        GoogleSignIn.DefaultInstance.SignIn().ContinueWith(
+        // The continuation touches the UI, PlayerPrefs and coroutines, so it runs on the main
+        // thread.
+        GoogleSignIn.DefaultInstance.SignIn().ContinueWithOnMainThread(
           OnAuthenticationFinished);
     }
 

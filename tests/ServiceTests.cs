@@ -42,6 +42,8 @@ public class ServiceTests
         host.Run("wait 0.1");
         Assert.Contains("playerName \"Ann Lee\"", host.Run("show"));
         Assert.Contains("\"name\":\"Ann Lee\"", Rank("fb301", "0"));
+        FacebookLogin("fb305", "Jo \"JJ\" #1 & Co");
+        Assert.Contains("\"name\":\"Jo \\\"JJ\\\" #1 & Co\"", Rank("fb305", "0"));
 
         host = Device.Start(servers, "--scene", "loginPage");
         host.Run("click Canvas/login/fbBtn");

@@ -60,7 +60,16 @@ namespace UnityEngine
 
     public static class PlayerPrefs
     {
-        static PlayerPrefsStore Store => World.Require().Prefs;
+        // As in Unity, PlayerPrefs may only be used on the main (loop) thread.
+        static PlayerPrefsStore Store
+        {
+            get
+            {
+                World w = World.Require();
+                if (!w.OnLoopThread) throw new InvalidOperationException("PlayerPrefs can only be called from the main thread.");
+                return w.Prefs;
+            }
+        }
         public static float GetFloat(string key, float defaultValue = 0f) => Store.Get(key, defaultValue);
         public static string GetString(string key, string defaultValue = "") => Store.Get(key, defaultValue);
         public static void SetFloat(string key, float value) => Store.Set(key, value);

@@ -35,6 +35,9 @@ namespace UnityEngine.Networking
 
         public void SetRequestHeader(string name, string value) => headers.Add((name, value));
 
+        // Holds nothing native to release.
+        public void Dispose() { }
+
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             var op = new UnityWebRequestAsyncOperation();
@@ -99,6 +102,9 @@ namespace UnityEngine
         public bool isDone => done;
         public override bool keepWaiting => !done;
         public Texture2D texture => Texture2D.FromPng(bytes) ?? new Texture2D(8, 8);
+
+        // Holds nothing native to release.
+        public void Dispose() { }
 
         public WWW(string url)
         {

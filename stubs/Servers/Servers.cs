@@ -6,7 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Text.RegularExpressions;
+using System.Text.Json;
 using System.Threading;
 
 namespace Stubs
@@ -102,14 +102,17 @@ namespace Stubs
             return "";
         }
 
-        // The data parameter is JSON-like text with unescaped values: {"fb_id":"9","f_name":"Bo Li","score":"0"}.
+        // The data parameter is a JSON object of strings: {"fb_id":"9","f_name":"Bo Li","score":"0"}.
         string Register(string query)
         {
-            int at = query.IndexOf("data=", StringComparison.Ordinal);
-            string data = at < 0 ? "" : Uri.UnescapeDataString(query.Substring(at + 5));
             var fields = new Dictionary<string, string>();
-            foreach (Match m in Regex.Matches(data, "\"(\\w+)\"\\s*:\\s*\"(.*?)\"\\s*(?=,\\s*\"\\w+\"\\s*:|\\})"))
-                fields[m.Groups[1].Value] = m.Groups[2].Value;
+            try
+            {
+                using (JsonDocument doc = JsonDocument.Parse(Param(query, "data")))
+                    foreach (JsonProperty p in doc.RootElement.EnumerateObject())
+                        fields[p.Name] = p.Value.ToString();
+            }
+            catch (Exception) { return "{\"statusCode\":400,\"data\":{}}"; }
             fields.TryGetValue("fb_id", out string fbId);
             fields.TryGetValue("f_name", out string fname);
             fields.TryGetValue("score", out string score);

@@ -1,5 +1,6 @@
-// Stand-in for Firebase (Firebase, Firebase.DynamicLinks): dependencies are always available, and the
-// host's `link` command delivers a received dynamic link.
+// Stand-in for Firebase (Firebase, Firebase.DynamicLinks, Firebase.Extensions): dependencies are always
+// available, the host's `link` command delivers a received dynamic link, and task continuations can
+// run on the loop's thread.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -100,6 +101,21 @@ namespace Firebase.DynamicLinks
             }
             var args = new ReceivedDynamicLinkEventArgs() { ReceivedDynamicLink = new ReceivedDynamicLink() { Url = new Uri(url) } };
             state.handlers(null, args);
+        }
+    }
+}
+
+namespace Firebase.Extensions
+{
+    public static class TaskExtension
+    {
+        /// <summary>
+        /// Runs the continuation on the loop's thread, in the first frame after the task ends.
+        /// </summary>
+        public static Task ContinueWithOnMainThread<T>(this Task<T> task, Action<Task<T>> continuation)
+        {
+            World world = World.Current;
+            return task.ContinueWith(t => world.Post(() => continuation(t)));
         }
     }
 }

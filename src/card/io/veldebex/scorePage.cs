@@ -703,7 +703,7 @@ namespace card.io.veldebex {
         /// hold the highest stored "score" seen.
         /// </summary>
         void updateAchievement(int id, float increment) {
-            string[] toDisplays = PlayerPrefs.GetString("achievement").Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+            string[] toDisplays = PlayerPrefs.GetString("achievement").Split(new string[] { "," }, StringSplitOptions.None);
             List<string> toDisplay = new List<string>();
             foreach (string st in toDisplays) {
                 try {
