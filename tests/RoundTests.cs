@@ -132,6 +132,12 @@ public class RoundTests
         Assert.Equal("ok", b.Run("drag " + Hand + "8 -210 0"));
         b.Run("wait 1");
         Assert.Equal("K J Z H E N special Q X", Letters(b));
+
+        Assert.Equal("ok", b.Run("drag " + Hand + "1 230 0"));  // the last step crosses into slot 4
+        b.Run("wait 0.4");  // the cards it passed have slid; the hand is laid out again at 0.5 s
+        Assert.Equal(-145, Obj(b, Hand + "3").transform.localPosition.x, 1);
+        b.Run("wait 0.5");
+        Assert.Equal("K Z H E J N special Q X", Letters(b));
     }
 
     [Fact]
@@ -275,9 +281,9 @@ public class RoundTests
     }
 
     /// <summary>One device on the game scene (no relay), its score page shown and given both hands.</summary>
-    Host Score(bool clicker, float points, string my, string myPos, string opp, string oppPos, string surrender, string life)
+    Host Score(bool clicker, float points, string my, string myPos, string opp, string oppPos, string surrender, string life, params string[] options)
     {
-        Host h = Device.Start(servers, "--scene", "levelSelectPage", "--relay", "127.0.0.1:1");
+        Host h = Device.Start(servers, new[] { "--scene", "levelSelectPage", "--relay", "127.0.0.1:1" }.Concat(options).ToArray());
         h.Run("wait 0.1");
         Click(h, "Canvas/playBtn");
         h.Run("wait 0.1");
@@ -318,6 +324,27 @@ public class RoundTests
         Host h = Score(true, 101, Clean, "3", Clean, "3", "false", "true");
         Assert.Equal("-50", Text(h, "Canvas/scorePage/coinPop/coinText"));
         Assert.Equal((Color.green, Color.green), (Img(h, "Canvas/scorePage/groupImg0").color, Img(h, "Canvas/scorePage/oppGroupImg0").color));
+    }
+
+    [Fact]
+    public void ARoundIsScoredWhenTheDictionaryCannotBeReached()
+    {
+        Host h = Score(true, 101, Clean, "333", Left41, "33", "false", "true", "--dictionary-url", "http://127.0.0.1:1/find-word");
+        Assert.Equal("-50", Text(h, "Canvas/scorePage/coinPop/coinText"));
+        Assert.Equal(Color.red, Img(h, "Canvas/scorePage/groupImg0").color);
+    }
+
+    [Fact]
+    public void TheNextResultsShowOnlyTheirOwnMeaningButtons()
+    {
+        Host h = Score(true, 101, Clean, "333", Left41, "33", "false", "true");
+        Assert.True(On(h, "Canvas/scorePage/DOG"));
+        Page(h).gameObject.SetActive(false);
+        Page(h).gameObject.SetActive(true);
+        Page(h).getAllWordInfo(Left41.Split(',').ToList(), "33", Clean2.Split(',').ToList(), "333", "false", "true");
+        h.Run("wait 0.5");
+        Assert.False(On(h, "Canvas/scorePage/DOG"));
+        Assert.True(On(h, "Canvas/scorePage/BEE"));
     }
 
     [Theory]

@@ -201,6 +201,8 @@ namespace card.io.veldebex
         public override void OnDisconnected(DisconnectCause cause)
         {
             Debug.LogWarningFormat("PUN Basics Tutorial/Launcher: OnDisconnected() was called by PUN with reason {0}", cause);
+            // A connection lost while leaving also ends the leave, so leaveTheRoom goes on.
+            roomLeft = true;
         }
         
         public override void OnJoinRoomFailed(short returnCode, string message)
@@ -277,7 +279,7 @@ namespace card.io.veldebex
             // 180 seconds, which is three minutes.
             yield return new WaitForSeconds(180);
             // If still alone after three minutes, leave and return to the splash screen.
-            if (PhotonNetwork.CurrentRoom.PlayerCount == 1)
+            if (PhotonNetwork.InRoom && PhotonNetwork.CurrentRoom.PlayerCount == 1)
             {
                 leaveThisRoom();
             }
@@ -341,8 +343,8 @@ namespace card.io.veldebex
         public void leaveThisRoom()
         {
             // roomLeft goes back to true in OnConnectedToMaster or OnJoinedLobby. Those run once
-            // LeaveRoom has returned the client to the master server, and leaveTheRoom waits for
-            // that before loading the splash scene.
+            // LeaveRoom has returned the client to the master server, or in OnDisconnected, and
+            // leaveTheRoom waits for that before loading the splash scene.
             roomLeft = false;
             PhotonNetwork.LeaveRoom();
             StartCoroutine(leaveTheRoom());

@@ -353,6 +353,8 @@ namespace card.io.veldebex
                         {
                             lifeSetNew = "false";
                         }
+                        // The next group has moved into index j.
+                        j--;
                         break;
                     }
                 }
@@ -786,7 +788,7 @@ namespace card.io.veldebex
             {
                 cardsInOrder[i].name = "playerCard" + i;
                 // The dragged card is skipped here; other code moves it into place.
-                if (cardsInOrder[i].name != whichCard.name)
+                if (cardsInOrder[i] != whichCard.transform)
                 {
                     cardsInOrder[i].DOLocalMoveX(-460f + (105 * i), 0.3f, true);
                 }
@@ -841,6 +843,8 @@ namespace card.io.veldebex
                         {
                             lifeSetNew = "false";
                         }
+                        // The next group has moved into index j.
+                        j--;
                         break;
                     }
                 }

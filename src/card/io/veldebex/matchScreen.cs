@@ -91,17 +91,17 @@ namespace card.io.veldebex
 
             WWW www = new WWW(url);
             yield return www;
-            if (www.isDone)
+            if (www.isDone && www.error == null)
             {
                 Debug.Log("waiting" + www.bytesDownloaded);
-                Texture2D texture = new Texture2D(100, 100);
-                texture = www.texture;
+                Texture2D texture = www.texture;
                 profilePic.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2());
                 profilePic.gameObject.SetActive(true);
                 // One sprite is shared by the match card and the user's profile image.
                 player1CardImg.sprite = profilePic.sprite;
                 userProfilePic.sprite = profilePic.sprite;
             }
+            www.Dispose();
         }
 
         public IEnumerator oppGetFBPicture(string url )
@@ -114,14 +114,14 @@ namespace card.io.veldebex
                 Debug.Log(url);
                 infoText.text = url + "";
                 yield return www;
-                if (www.isDone)
+                if (www.isDone && www.error == null)
                 {
                     Debug.Log("waiting" + www.bytesDownloaded);
-                    Texture2D texture = new Texture2D(100, 100);
-                    texture = www.texture;
+                    Texture2D texture = www.texture;
                     player2CardImg.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2());
                     oppProfilePic.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2());
                 }
+                www.Dispose();
             }
 
             // Reached on both paths, so startGame runs exactly once per call, after the picture

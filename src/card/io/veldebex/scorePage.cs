@@ -41,7 +41,7 @@ namespace card.io.veldebex {
         GameObject meaningPop;
 
         /// <summary>
-        /// Counts successful dictionary replies only; compared against wordsToFetch.Count to detect
+        /// Counts dictionary replies, failed ones too; compared against wordsToFetch.Count to detect
         /// that every lookup has come back.
         /// </summary>
         float totalFetchedWords;
@@ -113,6 +113,12 @@ namespace card.io.veldebex {
 
             server.GetComponent<serverManager>().RequestInterstitial();
             meaningPop.SetActive(false);
+            // The previous round's meaning buttons are named after its found words.
+            foreach (Transform child in transform) {
+                if (allWord.GetComponent<words>().CheckWord(child.name)) {
+                    Destroy(child.gameObject);
+                }
+            }
         }
 
         /// <summary>
@@ -233,11 +239,11 @@ namespace card.io.veldebex {
 
             yield return request.SendWebRequest();
 
+            totalFetchedWords++;
 
             if (request.error == null) {
                 Debug.Log("WWW Ok!: " + request.downloadHandler.text);
                 // request succeed.
-                totalFetchedWords++;
                 string tempVal = request.downloadHandler.text;
                 // The response is read by splitting on literal JSON fragments, so a reply missing
                 // "statusCode", "word_offenssive", "word_description" or "word_type" throws an
@@ -270,18 +276,17 @@ namespace card.io.veldebex {
                 }
 
 
-                // The count rises for every successful reply, found or not, so the last successful
-                // reply starts scoring; a failed request never increments it, so scoring then
-                // waits.
-                if (wordsToFetch.Count <= totalFetchedWords) {
-                    Debug.Log("Got all val");
-                    setBothCard(cardList, cardPos, myword, pos, surrender3, life);
-                }
-
-
             }
             else {
                 Debug.Log("WWW Error: " + request.error);
+            }
+            request.Dispose();
+
+            // The count rises for every reply, found, not found or failed, so the last reply
+            // starts scoring; a word whose lookup failed counts as not found.
+            if (wordsToFetch.Count <= totalFetchedWords) {
+                Debug.Log("Got all val");
+                setBothCard(cardList, cardPos, myword, pos, surrender3, life);
             }
         }
 
@@ -680,6 +685,7 @@ namespace card.io.veldebex {
             else {
                 Debug.Log("WWW Error: " + request.error);
             }
+            request.Dispose();
         }
 
         /// <summary>
