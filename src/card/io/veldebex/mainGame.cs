@@ -132,43 +132,43 @@ namespace card.io.veldebex
         {
             playerLetter.Clear();
             playerCardNum = 0;
-            List<string> ints = GetIntsFromString(bothHand);
+            List<string> cards = GetCardsFromString(bothHand);
             // Only player1 removes the dealt letters from its own deck. The deck must already hold
             // them, because setCardDeck runs in Start.
             if (PlayerPrefs.GetString("playerName") == "player1")
             {
                 for (int i = 0; i < 9; i++)
                 {
-                    playerLetter.Add(ints[i]);
+                    playerLetter.Add(cards[i]);
                 }
-                for (int removeVal = 0; removeVal < ints.Count; removeVal++)
+                for (int removeVal = 0; removeVal < cards.Count; removeVal++)
                 {
-                    cardDeck.Remove(ints[removeVal] + string.Empty);
+                    cardDeck.Remove(cards[removeVal]);
                 }
             }
             else
             {
                 for (int i = 9; i < 18; i++)
                 {
-                    playerLetter.Add(ints[i]);
+                    playerLetter.Add(cards[i]);
                 }
             }
-            firstDiscard = ints[18] + string.Empty;
+            firstDiscard = cards[18];
         }
         /// <summary>
         /// Splits on commas and drops empty entries, so a trailing comma adds no blank card.
         /// Entries stay strings, and the catch block never sees a parse.
         /// </summary>
-        private List<string> GetIntsFromString(string str)
+        private List<string> GetCardsFromString(string str)
         {
-            List<string> ints = new List<string>();
+            List<string> cards = new List<string>();
             string[] splitStr = str.Split(new string[] {","}, System.StringSplitOptions.RemoveEmptyEntries);
 
             foreach (var s in splitStr)
             {
                 try
                 {
-                    ints.Add(s);
+                    cards.Add(s);
                 }
                 catch (Exception ex)
                 {
@@ -176,7 +176,7 @@ namespace card.io.veldebex
                     Debug.LogException(ex);
                 }
             }
-            return ints;
+            return cards;
         }
         /// <summary>
         /// Animates 18 card backs, alternating between the two hands so each side gets 9. Faces are
@@ -236,7 +236,7 @@ namespace card.io.veldebex
             for (int i = 0; i < playerCardNum; i++)
             {
                 Debug.Log(playerLetter[i]);
-                Transform tempCard = playerCardCont.transform.Find("playerCard" + i).transform;
+                Transform tempCard = playerCardCont.transform.Find("playerCard" + i);
                 // The slot x position is -460 + 105 * i. Slots 0-8 run from -460 to 380, and the
                 // tenth slot, 9, sits at 485.
                 tempCard.DOLocalMoveX((-460 + (105 * i)), 0.3f, true);
@@ -254,7 +254,7 @@ namespace card.io.veldebex
             discardTemp.name = "discard" + discardNumber;
             // Card sprites load from Resources as "card/Card_" + letter. Every other code path
             // expects the same naming.
-            discardTemp.GetComponent<Image>().sprite = Resources.Load<Sprite>("card/Card_" + firstDiscard);
+            discardTemp.sprite = Resources.Load<Sprite>("card/Card_" + firstDiscard);
             discardTemp.gameObject.SetActive(true);
             discardTemp.transform.position = cardBack.transform.position;
             discardTemp.transform.DOLocalMove(new Vector3(60f, 78f, 0), 0.3f);
@@ -269,7 +269,7 @@ namespace card.io.veldebex
         }
         void changeCard(Transform tempCard, int i)
         {
-            tempCard.gameObject.GetComponent<Image>().sprite = Resources.Load<Sprite>("card/Card_" + playerLetter[i]);
+            tempCard.GetComponent<Image>().sprite = Resources.Load<Sprite>("card/Card_" + playerLetter[i]);
         }
         /// <summary>
         /// Builds 64 cards: two full alphabets, one extra copy each of A E H I N O R S T, and 3
@@ -293,8 +293,8 @@ namespace card.io.veldebex
             {
                 for (int i = 0; i < playerCardNum; i++)
                 {
-                    Transform selectedCard = playerCardCont.transform.Find("playerCard" + i).transform;
-                    selectedCard.DOLocalMoveY(-125, 0.2f);
+                    Transform card = playerCardCont.transform.Find("playerCard" + i);
+                    card.DOLocalMoveY(-125, 0.2f);
                     Transform dropBtn = playerCardCont.transform.Find("playerCard" + i + "/dropBtn");
                     dropBtn.gameObject.SetActive(false);
                     Transform changeBtn = playerCardCont.transform.Find("playerCard" + i + "/changeBtn");
@@ -308,13 +308,13 @@ namespace card.io.veldebex
         {
             for (int i = 0; i < playerCardNum; i++)
             {
-                Transform selectedCard = playerCardCont.transform.Find("playerCard" + i).transform;
-                selectedCard.DOLocalMoveY(-125, 0.2f);
+                Transform card = playerCardCont.transform.Find("playerCard" + i);
+                card.DOLocalMoveY(-125, 0.2f);
                 Transform dropBtn = playerCardCont.transform.Find("playerCard" + i + "/dropBtn");
                 dropBtn.gameObject.SetActive(false);
                 Transform changeBtn = playerCardCont.transform.Find("playerCard" + i + "/changeBtn");
                 changeBtn.gameObject.SetActive(false);
-                selectedCard.GetComponent<cardMovement>().selected = false;
+                card.GetComponent<cardMovement>().selected = false;
             }
             totalCardSelected = 0;
             specialSelected = false;
@@ -328,8 +328,8 @@ namespace card.io.veldebex
         {
             for (int i = 0; i < playerCardNum; i++)
             {
-                Transform selectedCard = playerCardCont.transform.Find("playerCard" + i).transform;
-                selectedCard.GetComponent<cardMovement>().selected = false;
+                Transform card = playerCardCont.transform.Find("playerCard" + i);
+                card.GetComponent<cardMovement>().selected = false;
                 totalCardSelected = 0;
             }
             selectedCard.Clear();
@@ -371,23 +371,23 @@ namespace card.io.veldebex
                 Transform dropBtn = whichCard.transform.Find("dropBtn");
                 dropBtn.gameObject.SetActive(false);
                 discardNumber++;
-                float playerNum = float.Parse(whichCard.name.Substring(10));
+                float droppedSlot = float.Parse(whichCard.name.Substring(10));
                 // Renames and slides later cards left one slot so names stay contiguous. Dropping
                 // slot 3 from 10 cards turns 4..9 into 3..8.
-                for (float a = playerNum + 1; a < (playerCardNum); a++)
+                for (float a = droppedSlot + 1; a < (playerCardNum); a++)
                 {
-                    Transform discardTemp = playerCardCont.transform.Find("playerCard" + a).transform;
-                    discardTemp.name = "playerCard" + (a - 1);
-                    discardTemp.DOLocalMoveX(-460f + (105 * (a - 1)), 0.3f, true);
+                    Transform laterCard = playerCardCont.transform.Find("playerCard" + a);
+                    laterCard.name = "playerCard" + (a - 1);
+                    laterCard.DOLocalMoveX(-460f + (105 * (a - 1)), 0.3f, true);
                 }
                 playerCardNum--;
                 whichCard.name = "discard" + discardNumber;
                 whichCard.transform.SetParent(discardPile);
                 // The sprite name ("Card_X") is what is sent. A letter-changed special card is
                 // sent as "Card_special", so the opponent sees the real card.
-                string droppedCard = ((whichCard.GetComponent<Image>().sprite).name);
-                Transform activeSPecialCard = whichCard.transform.Find("specialMask");
-                if (activeSPecialCard.gameObject.activeSelf)
+                string droppedCard = whichCard.GetComponent<Image>().sprite.name;
+                Transform specialMask = whichCard.transform.Find("specialMask");
+                if (specialMask.gameObject.activeSelf)
                 {
                     droppedCard = "Card_special";
                 }
@@ -413,10 +413,10 @@ namespace card.io.veldebex
             if (selectedCard.Count == 1 && playerCardNum > 9)
             {
                 Debug.Log("dropVilichu");
-                Transform disBtn = selectedCard[0].transform.Find("dropBtn");
-                disBtn.gameObject.SetActive(false);
-                Transform cBtn = selectedCard[0].transform.Find("changeBtn");
-                cBtn.gameObject.SetActive(false);
+                Transform dropBtn = selectedCard[0].transform.Find("dropBtn");
+                dropBtn.gameObject.SetActive(false);
+                Transform changeBtn = selectedCard[0].transform.Find("changeBtn");
+                changeBtn.gameObject.SetActive(false);
                 dropCard(selectedCard[0]);
             }
             else
@@ -432,19 +432,19 @@ namespace card.io.veldebex
         {
             if (spriteName != "noCard")
             {
-                Image disBtn = Instantiate(cardBack);
-                disBtn.transform.localPosition = new Vector3(0f, 420f);
-                disBtn.transform.DOScale(new Vector3(1f, 1f, 1f), 0.01f);
-                disBtn.GetComponent<Image>().SetNativeSize();
-                disBtn.gameObject.SetActive(true);
+                Image discard = Instantiate(cardBack);
+                discard.transform.localPosition = new Vector3(0f, 420f);
+                discard.transform.DOScale(new Vector3(1f, 1f, 1f), 0.01f);
+                discard.SetNativeSize();
+                discard.gameObject.SetActive(true);
                 // spriteName already carries the "Card_" prefix, so only "card/" is added.
-                disBtn.GetComponent<Image>().sprite = Resources.Load<Sprite>("card/" + spriteName);
-                disBtn.transform.DOLocalMove(new Vector3(70f, 80f, 0), 0.5f);
-                disBtn.transform.DOScale(new Vector3(0.7f, 0.7f, 0.7f), 0.5f);
+                discard.sprite = Resources.Load<Sprite>("card/" + spriteName);
+                discard.transform.DOLocalMove(new Vector3(70f, 80f, 0), 0.5f);
+                discard.transform.DOScale(new Vector3(0.7f, 0.7f, 0.7f), 0.5f);
 
                 discardNumber++;
-                disBtn.name = "discard" + discardNumber;
-                disBtn.transform.SetParent(discardPile);
+                discard.name = "discard" + discardNumber;
+                discard.transform.SetParent(discardPile);
                 cardTake.Play();
             }
             changeCurrentPlayer();
@@ -519,23 +519,23 @@ namespace card.io.veldebex
             if (PlayerPrefs.GetString("currentPlayer") == PlayerPrefs.GetString("playerName") && playerCardNum == 9)
             {
                 playerCardNum++;
-                GameObject selectedCard = Instantiate(cardBack).gameObject;
-                selectedCard.name = "playerCard9";
-                selectedCard.transform.localPosition = cardBack.transform.localPosition;
-                selectedCard.transform.DOScale(new Vector3(1f, 1f, 1f), 0.01f);
-                selectedCard.GetComponent<Image>().SetNativeSize();
-                selectedCard.gameObject.SetActive(true);
-                selectedCard.transform.position = cardBack.transform.position;
-                selectedCard.transform.DOLocalMove(new Vector3(485, -125, 0), 0.3f, true);
-                selectedCard.transform.DOScale(new Vector3(1f, 1f, 1f), 0.3f);
-                selectedCard.transform.SetParent(playerCardCont.transform);
-                lastPulledCard = selectedCard;
+                GameObject drawnCard = Instantiate(cardBack).gameObject;
+                drawnCard.name = "playerCard9";
+                drawnCard.transform.localPosition = cardBack.transform.localPosition;
+                drawnCard.transform.DOScale(new Vector3(1f, 1f, 1f), 0.01f);
+                drawnCard.GetComponent<Image>().SetNativeSize();
+                drawnCard.SetActive(true);
+                drawnCard.transform.position = cardBack.transform.position;
+                drawnCard.transform.DOLocalMove(new Vector3(485, -125, 0), 0.3f, true);
+                drawnCard.transform.DOScale(new Vector3(1f, 1f, 1f), 0.3f);
+                drawnCard.transform.SetParent(playerCardCont.transform);
+                lastPulledCard = drawnCard;
                 int randVal = UnityEngine.Random.Range(0, cardDeck.Count);
                 playerLetter.Add(cardDeck[randVal]);
-                selectedCard.GetComponent<Image>().sprite = Resources.Load<Sprite>("card/Card_" + cardDeck[randVal]);
+                drawnCard.GetComponent<Image>().sprite = Resources.Load<Sprite>("card/Card_" + cardDeck[randVal]);
                 // The letter is sent before it leaves the local deck, so the opponent removes the
                 // same letter from theirs.
-                launch.GetComponent<Launcher>().pullFromDeck(string.Empty + cardDeck[randVal], PlayerPrefs.GetString("currentPlayer"));
+                launch.GetComponent<Launcher>().pullFromDeck(cardDeck[randVal], PlayerPrefs.GetString("currentPlayer"));
                 cardDeck.Remove(cardDeck[randVal]);
                 ioButton.interactable = true;
                 cardTake.Play();
@@ -548,14 +548,14 @@ namespace card.io.veldebex
         /// </summary>
         public void oppPullFromDeck(string cardName)
         {
-            GameObject selectedCard = Instantiate(cardBack).gameObject;
-            selectedCard.transform.localPosition = cardBack.transform.localPosition;
-            selectedCard.transform.DOScale(new Vector3(1f, 1f, 1f), 0.01f);
-            selectedCard.GetComponent<Image>().SetNativeSize();
-            selectedCard.gameObject.SetActive(true);
-            selectedCard.transform.position = cardBack.transform.position;
-            selectedCard.transform.DOLocalMove(new Vector3(0, 500, 0), 0.5f, true);
-            selectedCard.transform.SetParent(oppCardCont.transform);
+            GameObject drawnCard = Instantiate(cardBack).gameObject;
+            drawnCard.transform.localPosition = cardBack.transform.localPosition;
+            drawnCard.transform.DOScale(new Vector3(1f, 1f, 1f), 0.01f);
+            drawnCard.GetComponent<Image>().SetNativeSize();
+            drawnCard.SetActive(true);
+            drawnCard.transform.position = cardBack.transform.position;
+            drawnCard.transform.DOLocalMove(new Vector3(0, 500, 0), 0.5f, true);
+            drawnCard.transform.SetParent(oppCardCont.transform);
             cardDeck.Remove(cardName);
             for (int i = 0; i < cardDeck.Count; i++)
             {
@@ -636,7 +636,7 @@ namespace card.io.veldebex
                 // Loose cards are looked up by their old names before the renaming loop below,
                 // which is why collection and renaming run as separate passes.
                 for(int i=0;i<playerCardNum;i++){
-                    Transform playerCard = playerCardCont.transform.Find("playerCard" + i).transform;
+                    Transform playerCard = playerCardCont.transform.Find("playerCard" + i);
                     bool isCardInside = false;
                     for(int j=0;j<allGroup.Count;j++){
                      if(allGroup[j].Contains(playerCard.gameObject)){
@@ -714,7 +714,7 @@ namespace card.io.veldebex
             }
             for (int i = 0; i < playerCardNum; i++)
             {
-                Transform playerCard = playerCardCont.transform.Find("playerCard" + i).transform;
+                Transform playerCard = playerCardCont.transform.Find("playerCard" + i);
                 bool isCardInside = false;
                 for (int j = 0; j < allGroup.Count; j++)
                 {
@@ -759,8 +759,7 @@ namespace card.io.veldebex
         {
             float endPos = startPosition;
             whichCard.transform.SetAsLastSibling();
-            int endOfFor = 0;
-            for (int i = endOfFor; i < playerCardNum; i++)
+            for (int i = 0; i < playerCardNum; i++)
             {
                 // ...and so gives slot 2. An x past the last slot leaves the card's start
                 // position.
@@ -776,15 +775,14 @@ namespace card.io.veldebex
 
             for (float i = 0; i < playerCardNum; i++)
             {
-                Transform playerCard = playerCardCont.transform.Find("playerCard" + i).transform;
+                Transform playerCard = playerCardCont.transform.Find("playerCard" + i);
                 if (i != startPosition)
                 {
                     cardsInOrder.Add(playerCard);
                 }
             }
-            // endPos is a float, so it goes through string to become an index.
-            cardsInOrder.Insert(int.Parse(endPos + string.Empty), whichCard.transform);
-            for (int i = endOfFor; i < cardsInOrder.Count; i++)
+            cardsInOrder.Insert((int)endPos, whichCard.transform);
+            for (int i = 0; i < cardsInOrder.Count; i++)
             {
                 cardsInOrder[i].name = "playerCard" + i;
                 // The dragged card is skipped here; other code moves it into place.
@@ -811,7 +809,7 @@ namespace card.io.veldebex
             // no decimals.
             for (float i =0; i < playerCardNum; i++)
             {
-                Transform playerCard = playerCardCont.transform.Find("playerCard" + i).transform;
+                Transform playerCard = playerCardCont.transform.Find("playerCard" + i);
                 playerCard.DOLocalMoveX(-460f + (105 * i), 0.1f, true);
             }
             Debug.Log("arrangeCard");
@@ -876,24 +874,24 @@ namespace card.io.veldebex
             DOTween.Kill("oppTimer", complete: false);
             DOTween.Kill("oppTimer1", complete: false);
             DOTween.Kill("oppTimer2", complete: false);
-            timerImg.GetComponent<Image>().fillAmount = 0f;
-            timerImg.GetComponent<Image>().color = Color.green;
-            oppTimerImg.GetComponent<Image>().fillAmount = 0f;
-            oppTimerImg.GetComponent<Image>().color = Color.green;
+            timerImg.fillAmount = 0f;
+            timerImg.color = Color.green;
+            oppTimerImg.fillAmount = 0f;
+            oppTimerImg.color = Color.green;
             if (PlayerPrefs.GetString("currentPlayer") == PlayerPrefs.GetString("playerName"))
             {
-                timerImg.GetComponent<Image>().color = Color.green;
-                timerImg.GetComponent<Image>().DOFillAmount(1f, 30f).SetEase(Ease.Linear).OnComplete(timerOver).SetId("timer");
-                timerImg.GetComponent<Image>().DOColor(Color.yellow, 10f).SetEase(Ease.Linear).SetDelay(5f).SetId("timer1");
-                timerImg.GetComponent<Image>().DOColor(Color.red, 10f).SetEase(Ease.Linear).SetDelay(10f).SetId("timer2");
+                timerImg.color = Color.green;
+                timerImg.DOFillAmount(1f, 30f).SetEase(Ease.Linear).OnComplete(timerOver).SetId("timer");
+                timerImg.DOColor(Color.yellow, 10f).SetEase(Ease.Linear).SetDelay(5f).SetId("timer1");
+                timerImg.DOColor(Color.red, 10f).SetEase(Ease.Linear).SetDelay(10f).SetId("timer2");
             }
             else
             {
-                oppTimerImg.GetComponent<Image>().color = Color.green;
-                oppTimerImg.GetComponent<Image>().DOFillAmount(1f, 30f).SetEase(Ease.Linear).OnComplete(oppTimerIsOver).SetId("oppTimer");
+                oppTimerImg.color = Color.green;
+                oppTimerImg.DOFillAmount(1f, 30f).SetEase(Ease.Linear).OnComplete(oppTimerIsOver).SetId("oppTimer");
                 // The opponent's yellow has no delay, so it starts right away.
-                oppTimerImg.GetComponent<Image>().DOColor(Color.yellow, 10f).SetEase(Ease.Linear).SetId("oppTimer1");
-                oppTimerImg.GetComponent<Image>().DOColor(Color.red, 10f).SetEase(Ease.Linear).SetDelay(10f).SetId("oppTimer2");
+                oppTimerImg.DOColor(Color.yellow, 10f).SetEase(Ease.Linear).SetId("oppTimer1");
+                oppTimerImg.DOColor(Color.red, 10f).SetEase(Ease.Linear).SetDelay(10f).SetId("oppTimer2");
                 launch.GetComponent<Launcher>().checkActivePlayer();
             }
         }
@@ -926,12 +924,12 @@ namespace card.io.veldebex
         /// Handles the opponent's finish. The board flips turn, takes their surrender and life
         /// flags, sends our own finish with no animation, then scores both hands.
         /// </summary>
-        public void oppIoClick(string cardList, string cardPos, string surrender2, string life)
+        public void oppIoClick(string cardList, string cardPos, string surrender, string life)
         {
-            List<string> cardWord = GetIntsFromString(cardList);
+            List<string> cardWord = GetCardsFromString(cardList);
             changeCurrentPlayer();
             
-            if(surrender2=="true"){
+            if(surrender=="true"){
                 surrenderState = "true";
             }
             if(life=="false"){
@@ -944,11 +942,11 @@ namespace card.io.veldebex
             List<string> allCards = new List<string>();
             for (int i = 0; i < 9; i++)
             {
-                Transform card = playerCardCont.transform.Find("playerCard" + i).transform;
+                Transform card = playerCardCont.transform.Find("playerCard" + i);
                 // Substring(5) strips "Card_" so only the letter is passed on.
                 allCards.Add(card.GetComponent<Image>().sprite.name.Substring(5));
             }
-            scorePage.GetComponent<scorePage>().getAllWordInfo(cardWord, cardPos, allCards, playerScorePos,surrender2,lifeSetNew);
+            scorePage.GetComponent<scorePage>().getAllWordInfo(cardWord, cardPos, allCards, playerScorePos,surrender,lifeSetNew);
         }
 
         public void updateWhoClicked() {
@@ -1015,20 +1013,14 @@ namespace card.io.veldebex
         {
             if (!ioClickedBool)
             {
-                string tempWord = string.Empty;
                 playerScorePos = string.Empty;
                 for (int j = 0; j < allGroup.Count; j++)
                 {
-                    for (int k = 0; k < allGroup[j].Count; k++)
-                    {
-                        tempWord += allGroup[j][k].GetComponent<Image>().sprite.name.Substring(5);
-                    }
                     playerScorePos += allGroup[j].Count + string.Empty;
-                    tempWord = string.Empty;
                 }
                 if (showOrNot)
                 {
-                    Transform discardPileCard = playerCardCont.transform.Find("playerCard9").transform;
+                    Transform discardPileCard = playerCardCont.transform.Find("playerCard9");
                     discardPileCard.DOScale(new Vector3(2.8f, 2.8f, 1f), 0.3f);
                     discardPileCard.DOLocalMove(new Vector3(0, 0), 0.3f);
                     discardPileCard.DOLocalMove(new Vector3(70f, 80f, 0), 0.15f).SetDelay(0.5f);
@@ -1040,7 +1032,7 @@ namespace card.io.veldebex
                 playerScoreWord = string.Empty;
                 for (int i = 0; i < 9; i++)
                 {
-                    Transform playerCard = playerCardCont.transform.Find("playerCard" + i).transform;
+                    Transform playerCard = playerCardCont.transform.Find("playerCard" + i);
                     playerScoreWord += playerCard.GetComponent<Image>().sprite.name.Substring(5) + ",";
                 }
                 Debug.Log(lifeSetNew+"ioClick");
