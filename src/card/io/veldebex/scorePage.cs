@@ -83,10 +83,10 @@ namespace card.io.veldebex {
             // Clears the "unused" mask on all nine cards of both hands left over from the previous
             // round.
             for (int i = 0; i < 9; i++) {
-                var Obj = oppCard[i].transform.Find("specialMask");
-                Obj.gameObject.SetActive(false);
-                var Obj2 = playerCard[i].transform.Find("specialMask");
-                Obj2.gameObject.SetActive(false);
+                var oppMask = oppCard[i].transform.Find("specialMask");
+                oppMask.gameObject.SetActive(false);
+                var playerMask = playerCard[i].transform.Find("specialMask");
+                playerMask.gameObject.SetActive(false);
             }
             coinPop.SetActive(false);
             StartCoroutine(setRestart());
@@ -106,9 +106,9 @@ namespace card.io.veldebex {
             roundText.text = "Round " + PlayerPrefs.GetFloat("currentRound");
             // The label shows the round just played; the stored value is then advanced for the
             // next round.
-            float tempR = PlayerPrefs.GetFloat("currentRound");
-            tempR++;
-            PlayerPrefs.SetFloat("currentRound", tempR);
+            float currentRound = PlayerPrefs.GetFloat("currentRound");
+            currentRound++;
+            PlayerPrefs.SetFloat("currentRound", currentRound);
 
 
             server.GetComponent<serverManager>().RequestInterstitial();
@@ -165,11 +165,9 @@ namespace card.io.veldebex {
         /// group giving its card count, e.g. pos "324" with nine cards gives words from cards 0-2,
         /// 3-4 and 5-8.
         /// </summary>
-        public void getAllWordInfo(List<string> cardList, string cardPos, List<string> myword, string pos, string surrender3, string life) {
-            int num = 0, prevNum1 = 0, curtNum1 = 0;
-            string wordToCheck;
+        public void getAllWordInfo(List<string> cardList, string cardPos, List<string> myword, string pos, string surrender, string life) {
+            int playerStart = 0;
             for (int i = 0; i < pos.Length; i++) {
-                num += int.Parse(pos[i] + string.Empty);
                 string playerWord = string.Empty;
                 if (i == 0) {
                     for (int j = 0; j < int.Parse(pos[0] + string.Empty); j++) {
@@ -177,21 +175,19 @@ namespace card.io.veldebex {
                     }
                 }
                 else {
-                    // prevNum1 accumulates the lengths of earlier groups, so it is the index of
+                    // playerStart accumulates the lengths of earlier groups, so it is the index of
                     // this group's first card.
-                    prevNum1 += int.Parse(pos[i - 1] + string.Empty);
-                    for (int j = prevNum1; j < (prevNum1 + int.Parse(pos[i] + string.Empty)); j++) {
+                    playerStart += int.Parse(pos[i - 1] + string.Empty);
+                    for (int j = playerStart; j < (playerStart + int.Parse(pos[i] + string.Empty)); j++) {
                         playerWord += myword[j];
                     }
                 }
-                wordToCheck = playerWord;
-                wordsToFetch.Add(wordToCheck);
+                wordsToFetch.Add(playerWord);
             }
 
 
-            int num2 = 0, prevNum2 = 0, curtNum2 = 0;
+            int oppStart = 0;
             for (int i = 0; i < cardPos.Length; i++) {
-                num2 += int.Parse(cardPos[i] + string.Empty);
                 string oppWord = string.Empty;
                 if (i == 0) {
                     for (int j = 0; j < int.Parse(cardPos[0] + string.Empty); j++) {
@@ -199,13 +195,12 @@ namespace card.io.veldebex {
                     }
                 }
                 else {
-                    prevNum2 += int.Parse(cardPos[i - 1] + string.Empty);
-                    for (int j = prevNum2; j < (prevNum2 + int.Parse(cardPos[i] + string.Empty)); j++) {
+                    oppStart += int.Parse(cardPos[i - 1] + string.Empty);
+                    for (int j = oppStart; j < (oppStart + int.Parse(cardPos[i] + string.Empty)); j++) {
                         oppWord += cardList[j];
                     }
                 }
-                wordToCheck = oppWord;
-                wordsToFetch.Add(wordToCheck);
+                wordsToFetch.Add(oppWord);
             }
             // Lookups from the previous round are cleared so this round's Add calls do not hit
             // duplicate keys.
@@ -213,13 +208,13 @@ namespace card.io.veldebex {
             allWord.GetComponent<words>().fetchedWordType.Clear();
             // All lookups run concurrently; whichever reply arrives last triggers setBothCard.
             for (int i = 0; i < wordsToFetch.Count; i++) {
-                StartCoroutine(fetchWord(wordsToFetch[i], cardList, cardPos, myword, pos, surrender3, life));
+                StartCoroutine(fetchWord(wordsToFetch[i], cardList, cardPos, myword, pos, surrender, life));
             }
 
             // With no groups on either side no reply will ever arrive, so scoring is started
             // directly.
             if(wordsToFetch.Count == 0) {
-                setBothCard(cardList, cardPos, myword, pos, surrender3, life);
+                setBothCard(cardList, cardPos, myword, pos, surrender, life);
             }
         }
 
@@ -228,9 +223,8 @@ namespace card.io.veldebex {
         /// Looks up one word; on success stores its description and type when the word is found and
         /// marked not offensive.
         /// </summary>
-        IEnumerator fetchWord(string word, List<string> cardList, string cardPos, List<string> myword, string pos, string surrender3, string life) {
-            string URL = "";
-            URL = dictionaryUrl + "?word=" + Uri.EscapeDataString(word);
+        IEnumerator fetchWord(string word, List<string> cardList, string cardPos, List<string> myword, string pos, string surrender, string life) {
+            string URL = dictionaryUrl + "?word=" + Uri.EscapeDataString(word);
 
             Debug.Log(URL);
 
@@ -265,7 +259,7 @@ namespace card.io.veldebex {
 
                         // Indexed, so a word that comes twice in one round (both players forming
                         // it, or two groups alike) overwrites rather than throws.
-                        allWord.GetComponent<words>().fetchedWords[word] = dVal[0] + string.Empty;
+                        allWord.GetComponent<words>().fetchedWords[word] = dVal[0];
 
                         string[] wordTp = tempVal.Split(new string[] { "\"word_type\":\"" }, StringSplitOptions.RemoveEmptyEntries);
                         string[] tVal = wordTp[1].Split(new string[] { "\",\"" }, StringSplitOptions.RemoveEmptyEntries);
@@ -286,7 +280,7 @@ namespace card.io.veldebex {
             // starts scoring; a word whose lookup failed counts as not found.
             if (wordsToFetch.Count <= totalFetchedWords) {
                 Debug.Log("Got all val");
-                setBothCard(cardList, cardPos, myword, pos, surrender3, life);
+                setBothCard(cardList, cardPos, myword, pos, surrender, life);
             }
         }
 
@@ -294,17 +288,16 @@ namespace card.io.veldebex {
         /// Shows both hands, tints each group green (word) or red (not a word), masks cards outside
         /// valid words, then scores the round and updates stored points.
         /// </summary>
-        public void setBothCard(List<string> cardList, string cardPos, List<string> myword, string pos, string surrender3, string life) {
+        public void setBothCard(List<string> cardList, string cardPos, List<string> myword, string pos, string surrender, string life) {
             Debug.Log(life + "life");
             for (int i = 0; i < myword.Count; i++) {
-                playerCard[i].GetComponent<Image>().sprite = Resources.Load<Sprite>("card/Card_" + myword[i]);
+                playerCard[i].sprite = Resources.Load<Sprite>("card/Card_" + myword[i]);
             }
 
-            int num = 0, prevNum1 = 0, curtNum1 = 0, num2 = 0, prevNum2 = 0, curtNum2 = 0;
-            string wordToCheck;
+            int playerGrouped = 0, playerStart = 0, playerGroupIndex = 0;
             for (int i = 0; i < pos.Length; i++) {
                 float tempStartPos = 0f, tempEndPos = 0f;
-                num += int.Parse(pos[i] + string.Empty);
+                playerGrouped += int.Parse(pos[i] + string.Empty);
                 string playerWord = string.Empty;
                 if (i == 0) {
                     tempStartPos = 0f;
@@ -314,34 +307,33 @@ namespace card.io.veldebex {
                     }
                 }
                 else {
-                    prevNum1 += int.Parse(pos[i - 1] + string.Empty);
-                    for (int j = prevNum1; j < (prevNum1 + int.Parse(pos[i] + string.Empty)); j++) {
+                    playerStart += int.Parse(pos[i - 1] + string.Empty);
+                    for (int j = playerStart; j < (playerStart + int.Parse(pos[i] + string.Empty)); j++) {
                         playerWord += myword[j];
                     }
-                    tempStartPos = prevNum1;
-                    tempEndPos = prevNum1 + float.Parse(pos[i] + string.Empty);
+                    tempStartPos = playerStart;
+                    tempEndPos = playerStart + float.Parse(pos[i] + string.Empty);
                 }
                 // Centres the group bar over its cards: 115 units per card, card 0 at -451.
                 // Example: a group covering cards 3-5 gives -451 + (3 + 1.5 - 0.5) * 115 = 9.
                 float refVal = -451f + (tempStartPos + ((tempEndPos - tempStartPos) / 2) - (1f / 2f)) * 115f;
-                wordToCheck = playerWord;
-                if (allWord.GetComponent<words>().CheckWord(wordToCheck)) {
+                if (allWord.GetComponent<words>().CheckWord(playerWord)) {
 
                     // The meaning button is named after the word so getMeaning can look it up in
                     // fetchedWords.
                     Transform tempMean = Instantiate(meaningBtn.transform, transform);
-                    tempMean.name = wordToCheck;
-                    tempMean.transform.localPosition = new Vector2(refVal, meaningBtn.transform.localPosition.y);
+                    tempMean.name = playerWord;
+                    tempMean.localPosition = new Vector2(refVal, meaningBtn.transform.localPosition.y);
                     tempMean.gameObject.SetActive(true);
 
-                    groupImg[num2].transform.DOLocalMoveX(refVal, 0.3f);
+                    groupImg[playerGroupIndex].transform.DOLocalMoveX(refVal, 0.3f);
                     // Scaled to the group's card count after the move finishes, so a 3-card group
                     // ends at x scale 3.
-                    groupImg[num2].transform.DOScaleX((tempEndPos - tempStartPos), 0.3f).SetDelay(0.3f);
-                    groupImg[num2].GetComponent<Image>().color = Color.green;
+                    groupImg[playerGroupIndex].transform.DOScaleX((tempEndPos - tempStartPos), 0.3f).SetDelay(0.3f);
+                    groupImg[playerGroupIndex].color = Color.green;
 
-                    groupImg[num2].gameObject.SetActive(true);
-                    num2++;
+                    groupImg[playerGroupIndex].gameObject.SetActive(true);
+                    playerGroupIndex++;
                 }
                 else {
                     if (i == 0) {
@@ -349,40 +341,40 @@ namespace card.io.veldebex {
                             var tempChild = playerCard[j].transform.Find("specialMask");
                             // Sprite names are "Card_" + card, so Substring(5) recovers the card
                             // key used in wordPt.
-                            playerUnusedCard.Add(playerCard[j].GetComponent<Image>().sprite.name.Substring(5));
+                            playerUnusedCard.Add(playerCard[j].sprite.name.Substring(5));
                             tempChild.gameObject.SetActive(true);
                         }
                     }
                     else {
-                        for (int j = prevNum1; j < (prevNum1 + int.Parse(pos[i] + string.Empty)); j++) {
+                        for (int j = playerStart; j < (playerStart + int.Parse(pos[i] + string.Empty)); j++) {
                             var tempChild = playerCard[j].transform.Find("specialMask");
-                            playerUnusedCard.Add(playerCard[j].GetComponent<Image>().sprite.name.Substring(5));
+                            playerUnusedCard.Add(playerCard[j].sprite.name.Substring(5));
                             tempChild.gameObject.SetActive(true);
                         }
                     }
-                    groupImg[num2].transform.DOLocalMoveX(refVal, 0.3f);
-                    groupImg[num2].transform.DOScaleX((tempEndPos - tempStartPos), 0.3f).SetDelay(0.3f);
-                    groupImg[num2].GetComponent<Image>().color = Color.red;
-                    groupImg[num2].gameObject.SetActive(true);
-                    num2++;
+                    groupImg[playerGroupIndex].transform.DOLocalMoveX(refVal, 0.3f);
+                    groupImg[playerGroupIndex].transform.DOScaleX((tempEndPos - tempStartPos), 0.3f).SetDelay(0.3f);
+                    groupImg[playerGroupIndex].color = Color.red;
+                    groupImg[playerGroupIndex].gameObject.SetActive(true);
+                    playerGroupIndex++;
                 }
             }
 
             // Cards past the last group were never placed in a word and count as unused.
-            for (int i = num; i < 9; i++) {
+            for (int i = playerGrouped; i < 9; i++) {
                 var tempChild = playerCard[i].transform.Find("specialMask");
-                playerUnusedCard.Add(playerCard[i].GetComponent<Image>().sprite.name.Substring(5));
+                playerUnusedCard.Add(playerCard[i].sprite.name.Substring(5));
                 tempChild.gameObject.SetActive(true);
             }
 
             for (int i = 0; i < cardList.Count; i++) {
-                oppCard[i].GetComponent<Image>().sprite = Resources.Load<Sprite>("card/Card_" + cardList[i]);
+                oppCard[i].sprite = Resources.Load<Sprite>("card/Card_" + cardList[i]);
             }
 
-            int num3 = 0, prevNum3 = 0, curtNum3 = 0, num4 = 0, prevNum4 = 0, curtNum4 = 0;
+            int oppGrouped = 0, oppStart = 0, oppGroupIndex = 0;
             for (int i = 0; i < cardPos.Length; i++) {
                 float tempStartPos = 0f, tempEndPos = 0f;
-                num3 += int.Parse(cardPos[i] + string.Empty);
+                oppGrouped += int.Parse(cardPos[i] + string.Empty);
                 string oppWord = string.Empty;
                 if (i == 0) {
                     tempStartPos = 0f;
@@ -392,56 +384,55 @@ namespace card.io.veldebex {
                     }
                 }
                 else {
-                    prevNum3 += int.Parse(cardPos[i - 1] + string.Empty);
-                    for (int j = prevNum3; j < (prevNum3 + int.Parse(cardPos[i] + string.Empty)); j++) {
+                    oppStart += int.Parse(cardPos[i - 1] + string.Empty);
+                    for (int j = oppStart; j < (oppStart + int.Parse(cardPos[i] + string.Empty)); j++) {
                         oppWord += cardList[j];
                     }
-                    tempStartPos = prevNum3;
-                    tempEndPos = prevNum3 + float.Parse(cardPos[i] + string.Empty);
+                    tempStartPos = oppStart;
+                    tempEndPos = oppStart + float.Parse(cardPos[i] + string.Empty);
                 }
                 float refVal = -451f + (tempStartPos + ((tempEndPos - tempStartPos) / 2) - (1f / 2f)) * 115f;
-                wordToCheck = oppWord;
-                if (allWord.GetComponent<words>().CheckWord(wordToCheck)) {
+                if (allWord.GetComponent<words>().CheckWord(oppWord)) {
 
                     Transform tempMean = Instantiate(meaningBtn.transform, transform);
-                    tempMean.name = wordToCheck;
+                    tempMean.name = oppWord;
                     // Opponent buttons use a fixed y of 212 rather than the template's y.
-                    tempMean.transform.localPosition = new Vector2(refVal, 212f);
+                    tempMean.localPosition = new Vector2(refVal, 212f);
                     tempMean.gameObject.SetActive(true);
 
-                    oppGroupImg[num4].transform.DOLocalMoveX(refVal, 0.3f);
-                    oppGroupImg[num4].transform.DOScaleX((tempEndPos - tempStartPos), 0.3f).SetDelay(0.3f);
-                    oppGroupImg[num4].GetComponent<Image>().color = Color.green;
-                    oppGroupImg[num4].gameObject.SetActive(true);
-                    num4++;
+                    oppGroupImg[oppGroupIndex].transform.DOLocalMoveX(refVal, 0.3f);
+                    oppGroupImg[oppGroupIndex].transform.DOScaleX((tempEndPos - tempStartPos), 0.3f).SetDelay(0.3f);
+                    oppGroupImg[oppGroupIndex].color = Color.green;
+                    oppGroupImg[oppGroupIndex].gameObject.SetActive(true);
+                    oppGroupIndex++;
                 }
                 else {
                     if (i == 0) {
                         for (int j = 0; j < int.Parse(cardPos[0] + string.Empty); j++) {
                             var tempChild = oppCard[j].transform.Find("specialMask");
                             tempChild.gameObject.SetActive(true);
-                            oppUnusedCard.Add(oppCard[j].GetComponent<Image>().sprite.name.Substring(5));
+                            oppUnusedCard.Add(oppCard[j].sprite.name.Substring(5));
                         }
                     }
                     else {
-                        for (int j = prevNum3; j < (prevNum3 + int.Parse(cardPos[i] + string.Empty)); j++) {
+                        for (int j = oppStart; j < (oppStart + int.Parse(cardPos[i] + string.Empty)); j++) {
                             var tempChild = oppCard[j].transform.Find("specialMask");
                             tempChild.gameObject.SetActive(true);
-                            oppUnusedCard.Add(oppCard[j].GetComponent<Image>().sprite.name.Substring(5));
+                            oppUnusedCard.Add(oppCard[j].sprite.name.Substring(5));
                         }
                     }
-                    oppGroupImg[num4].transform.DOLocalMoveX(refVal, 0.3f);
-                    oppGroupImg[num4].transform.DOScaleX((tempEndPos - tempStartPos), 0.3f).SetDelay(0.3f);
-                    oppGroupImg[num4].GetComponent<Image>().color = Color.red;
-                    oppGroupImg[num4].gameObject.SetActive(true);
-                    num4++;
+                    oppGroupImg[oppGroupIndex].transform.DOLocalMoveX(refVal, 0.3f);
+                    oppGroupImg[oppGroupIndex].transform.DOScaleX((tempEndPos - tempStartPos), 0.3f).SetDelay(0.3f);
+                    oppGroupImg[oppGroupIndex].color = Color.red;
+                    oppGroupImg[oppGroupIndex].gameObject.SetActive(true);
+                    oppGroupIndex++;
                 }
             }
 
-            for (int i = num3; i < 9; i++) {
+            for (int i = oppGrouped; i < 9; i++) {
                 var tempChild = oppCard[i].transform.Find("specialMask");
                 tempChild.gameObject.SetActive(true);
-                oppUnusedCard.Add(oppCard[i].GetComponent<Image>().sprite.name.Substring(5));
+                oppUnusedCard.Add(oppCard[i].sprite.name.Substring(5));
             }
 
             for (int i = 0; i < oppUnusedCard.Count; i++) {
@@ -458,7 +449,7 @@ namespace card.io.veldebex {
             // that side loses 20 on surrender, 100 when life is "false", 50 with leftovers, and
             // wins the opponent's leftover points on a clean hand.
             if (prnt.GetComponent<mainGame>().ioClickPlayer == PlayerPrefs.GetString("playerName")) {
-                if (surrender3 == "true") {
+                if (surrender == "true") {
                     playerPt -= 20f;
                     float playerPoints = PlayerPrefs.GetFloat("points");
                     playerPoints -= 20f;
@@ -488,7 +479,7 @@ namespace card.io.veldebex {
                 }
             }
             else {
-                if (surrender3 == "true") {
+                if (surrender == "true") {
                     playerPt += 20f;
                     openCoinPop(20f, "win");
                     PlayerPrefs.SetFloat("points", PlayerPrefs.GetFloat("points") + 20f);
@@ -514,23 +505,23 @@ namespace card.io.veldebex {
             }
 
             // Float-to-string-to-int, so a fractional point total would make int.Parse throw.
-            int num4mV = int.Parse(PlayerPrefs.GetFloat("points") + string.Empty);
-            Debug.Log(num4mV);
+            int points = int.Parse(PlayerPrefs.GetFloat("points") + string.Empty);
+            Debug.Log(points);
             // Points at or below zero end the game as a loss; 202 or more ends it as a win.
-            if (num4mV <= 0) {
+            if (points <= 0) {
                 Debug.Log("i am here");
                 winnerPop.SetActive(true);
 
-                float gamePlayedVal1 = float.Parse(PlayerPrefs.GetString("gamePlayed"));
-                gamePlayedVal1++;
-                PlayerPrefs.SetString("gamePlayed", gamePlayedVal1 + string.Empty);
+                float gamePlayedVal = float.Parse(PlayerPrefs.GetString("gamePlayed"));
+                gamePlayedVal++;
+                PlayerPrefs.SetString("gamePlayed", gamePlayedVal + string.Empty);
 
             }
             else if (PlayerPrefs.GetFloat("points") >= 202f) {
                 winnerPop.SetActive(true);
-                float gamePlayedVal2 = float.Parse(PlayerPrefs.GetString("gamePlayed"));
-                gamePlayedVal2++;
-                PlayerPrefs.SetString("gamePlayed", gamePlayedVal2 + string.Empty);
+                float gamePlayedVal = float.Parse(PlayerPrefs.GetString("gamePlayed"));
+                gamePlayedVal++;
+                PlayerPrefs.SetString("gamePlayed", gamePlayedVal + string.Empty);
 
                 float gameWonVal = float.Parse(PlayerPrefs.GetString("gameWon"));
                 gameWonVal++;
@@ -573,7 +564,7 @@ namespace card.io.veldebex {
             if (winnerPop.activeSelf) {
                 return;
             }
-            PlayerPrefs.SetFloat("points", (202f));
+            PlayerPrefs.SetFloat("points", 202f);
             winnerPop.SetActive(true);
 
             float gamePlayedVal = float.Parse(PlayerPrefs.GetString("gamePlayed"));
@@ -610,26 +601,26 @@ namespace card.io.veldebex {
         /// Relies on the button name equalling a word stored by fetchWord; an unknown name throws
         /// KeyNotFoundException.
         /// </summary>
-        public void getMeaning(GameObject objName) {
+        public void getMeaning(GameObject wordBtn) {
             meaningPop.SetActive(true);
-            string tempFirstWord = allWord.GetComponent<words>().fetchedWords[objName.name];
-            string tempWord = allWord.GetComponent<words>().fetchedWordType[objName.name + "Type"];
-            meaningPop.GetComponent<meaningPop>().setWord(objName.name, tempWord, tempFirstWord);
+            string meaning = allWord.GetComponent<words>().fetchedWords[wordBtn.name];
+            string wordType = allWord.GetComponent<words>().fetchedWordType[wordBtn.name + "Type"];
+            meaningPop.GetComponent<meaningPop>().setWord(wordBtn.name, wordType, meaning);
         }
 
         /// <summary>
         /// Increments roundWon only when the result is a win.
         /// </summary>
-        private void openCoinPop(float val, string wl) {
+        private void openCoinPop(float val, string winOrLose) {
             coinPop.SetActive(true);
 
             float roundWonVal = float.Parse(PlayerPrefs.GetString("roundWon"));
-            if (wl == "win") {
+            if (winOrLose == "win") {
                 roundWonVal++;
             }
             PlayerPrefs.SetString("roundWon", roundWonVal + string.Empty);
 
-            if (wl == "win") {
+            if (winOrLose == "win") {
                 winLoseText.text = "You Win";
                 coinText.text = "+" + val;
             }
@@ -656,7 +647,7 @@ namespace card.io.veldebex {
         public float calculatePoints(List<string> ptCard) {
             float tempPt = 0f;
             for (int i = 0; i < ptCard.Count; i++) {
-                tempPt += allWord.GetComponent<words>().wordPt[ptCard[i] + string.Empty];
+                tempPt += allWord.GetComponent<words>().wordPt[ptCard[i]];
             }
 
             return tempPt;
@@ -667,10 +658,10 @@ namespace card.io.veldebex {
         /// logged.
         /// </summary>
         IEnumerator setScore() {
-            Dictionary<string, string> toCallPassVal = new Dictionary<string, string>();
-            toCallPassVal.Add("id", PlayerPrefs.GetString("fb_id"));
-            toCallPassVal.Add("score", PlayerPrefs.GetFloat("points") + string.Empty);
-            var URL = createUrl("getplayer-rank", toCallPassVal);
+            Dictionary<string, string> parameters = new Dictionary<string, string>();
+            parameters.Add("id", PlayerPrefs.GetString("fb_id"));
+            parameters.Add("score", PlayerPrefs.GetFloat("points") + string.Empty);
+            var URL = createUrl("getplayer-rank", parameters);
             Debug.Log(URL);
 
             UnityWebRequest request = UnityWebRequest.Post(URL, "POST");
@@ -694,12 +685,12 @@ namespace card.io.veldebex {
         private string createUrl(string urlEnd, Dictionary<string, string> val)
         {
             string URL = server.GetComponent<serverManager>().baseUrl + urlEnd + "?";
-            List<string> tempLt = new List<string>();
-            foreach (KeyValuePair<string, string> k in val) {
-                tempLt.Add(Uri.EscapeDataString(k.Key) + "=" + Uri.EscapeDataString(k.Value ?? string.Empty));
+            List<string> pairs = new List<string>();
+            foreach (KeyValuePair<string, string> pair in val) {
+                pairs.Add(Uri.EscapeDataString(pair.Key) + "=" + Uri.EscapeDataString(pair.Value ?? string.Empty));
             }
 
-            URL += string.Join("&", tempLt.ToArray());
+            URL += string.Join("&", pairs.ToArray());
 
             return URL;
         }
@@ -709,37 +700,37 @@ namespace card.io.veldebex {
         /// hold the highest stored "score" seen.
         /// </summary>
         void updateAchievement(int id, float increment) {
-            string[] toDisplays = PlayerPrefs.GetString("achievement").Split(new string[] { "," }, StringSplitOptions.None);
-            List<string> toDisplay = new List<string>();
-            foreach (string st in toDisplays) {
+            string[] entries = PlayerPrefs.GetString("achievement").Split(new string[] { "," }, StringSplitOptions.None);
+            List<string> progress = new List<string>();
+            foreach (string st in entries) {
                 try {
-                    toDisplay.Add(st);
+                    progress.Add(st);
                 }
                 catch (Exception) {
                 }
             }
             // Entries must parse as floats or this throws.
-            toDisplay[id] = (float.Parse(toDisplay[id]) + increment) + string.Empty;
-            if (float.Parse(toDisplay[7]) < float.Parse(PlayerPrefs.GetString("score"))) {
-                toDisplay[7] = float.Parse(PlayerPrefs.GetString("score")) + string.Empty;
+            progress[id] = (float.Parse(progress[id]) + increment) + string.Empty;
+            if (float.Parse(progress[7]) < float.Parse(PlayerPrefs.GetString("score"))) {
+                progress[7] = float.Parse(PlayerPrefs.GetString("score")) + string.Empty;
             }
-            if (float.Parse(toDisplay[8]) < float.Parse(PlayerPrefs.GetString("score"))) {
-                toDisplay[8] = float.Parse(PlayerPrefs.GetString("score")) + string.Empty;
+            if (float.Parse(progress[8]) < float.Parse(PlayerPrefs.GetString("score"))) {
+                progress[8] = float.Parse(PlayerPrefs.GetString("score")) + string.Empty;
             }
-            if (float.Parse(toDisplay[9]) < float.Parse(PlayerPrefs.GetString("score"))) {
-                toDisplay[9] = float.Parse(PlayerPrefs.GetString("score")) + string.Empty;
+            if (float.Parse(progress[9]) < float.Parse(PlayerPrefs.GetString("score"))) {
+                progress[9] = float.Parse(PlayerPrefs.GetString("score")) + string.Empty;
             }
 
             string temp = string.Empty;
-            for (int i = 0; i < toDisplay.Count; i++) {
+            for (int i = 0; i < progress.Count; i++) {
                 if (i != 0) {
                     temp = temp + ",";
                 }
-                temp = temp + toDisplay[i] + string.Empty;
+                temp = temp + progress[i];
             }
             PlayerPrefs.SetString("achievement", temp);
             Debug.Log(temp);
-            toDisplay.Clear();
+            progress.Clear();
 
             server.GetComponent<serverManager>().setCollectables();
         }
