@@ -1,5 +1,4 @@
 // Stand-in for Photon Realtime's room and player types and ExitGames' Hashtable, as the game's Launcher uses them.
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -9,9 +8,6 @@ namespace ExitGames.Client.Photon
 
     public static class Extensions
     {
-        public static string ToStringFull(this IDictionary d) =>
-            "{" + string.Join(", ", d.Keys.Cast<object>().Select(k => k + "=" + d[k])) + "}";
-
         public static string ToStringFull<T>(this T[] a) => string.Join(", ", a.Select(x => x?.ToString() ?? "null"));
     }
 }

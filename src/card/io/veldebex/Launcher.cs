@@ -107,8 +107,8 @@ namespace card.io.veldebex
         }
 
         [PunRPC]
-        void ChatMessage(string a, string b) {
-            Debug.Log(string.Format("ChatMessage {0} {1}", a, b));
+        void ChatMessage(string nickName, string message) {
+            Debug.Log(string.Format("ChatMessage {0} {1}", nickName, message));
         }
         
         [PunRPC]
@@ -306,9 +306,7 @@ namespace card.io.veldebex
             Debug.Log(photonView.Controller.NickName);
             PlayerPrefs.SetString("currentPlayer", "player1");
 
-            string playerNamesInRoom = PhotonNetwork.CurrentRoom.Players.ToStringFull();
-            
-            playerNamesInRoom = PhotonNetwork.PlayerList.ToStringFull();
+            string playerNamesInRoom = PhotonNetwork.PlayerList.ToStringFull();
             Debug.Log(playerNamesInRoom);
             
             // The personal room name and the invite link's "fromDynamic" flag are cleared once in
@@ -375,10 +373,10 @@ namespace card.io.veldebex
             photonView.RPC("pullFromDeckReceiver", RpcTarget.All, spriteName, whichPlayer);
         }
 
-        public void ioClicked(string cardString, string cardPos, string surrender1, string life)
+        public void ioClicked(string cardString, string cardPos, string surrender, string life)
         {
             Debug.Log(life+"ioclickLaunch");
-            photonView.RPC("ioClickedReceiver", RpcTarget.All, cardString, cardPos, PlayerPrefs.GetString("playerName"), surrender1, life);
+            photonView.RPC("ioClickedReceiver", RpcTarget.All, cardString, cardPos, PlayerPrefs.GetString("playerName"), surrender, life);
         }
 
         public void restartLevel()

@@ -129,7 +129,7 @@ namespace card.io.veldebex
             if (distanceMoved>=5)
             {
             var curPos = Camera.main.ScreenToWorldPoint(pos) + offset;
-            transform.position = new Vector3(curPos.x, curPos.y, curPos.z);
+            transform.position = curPos;
             prnt.GetComponent<mainGame>().setDragPosition(this.gameObject,startPosition);
             dragged = true;
             }
