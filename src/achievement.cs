@@ -36,9 +36,9 @@ public class achievement : MonoBehaviour
         
         // Progress is stored as one comma-separated string. Empty entries are kept, so a doubled
         // comma does not shift later values.
-        String[] anList = PlayerPrefs.GetString("achievement").Split(new[] { "," }, StringSplitOptions.None);
+        String[] entries = PlayerPrefs.GetString("achievement").Split(new[] { "," }, StringSplitOptions.None);
         int num = 0;
-        foreach (var a in anList)
+        foreach (var a in entries)
         {
             try
             {

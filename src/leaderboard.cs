@@ -93,14 +93,14 @@ public class leaderboard : MonoBehaviour
                         Debug.Log(val +"");
                         string[] fb_idname=val.Split(new string[] { ",\"name\":\"" }, System.StringSplitOptions.RemoveEmptyEntries);
                        
-                        string id;
+                        string entryName;
                          if(fb_idname.Length>1){
-                            id=fb_idname[1];
+                            entryName=fb_idname[1];
                          }
                          else{
-                             id="";
+                             entryName="";
                          }
-                        Debug.Log(id);
+                        Debug.Log(entryName);
                         
                         string[] rankScore=fb_idname[0].Split(new string[] { "\",\"rank\":" }, System.StringSplitOptions.RemoveEmptyEntries);
                         string rank=rankScore[1];
@@ -116,7 +116,7 @@ public class leaderboard : MonoBehaviour
                              gmscore="0";
                          }
                         Debug.Log(gmscore);
-                    templist.Add(rank+","+id+","+gmscore);
+                    templist.Add(rank+","+entryName+","+gmscore);
                 }
                     catch (System.Exception exception)
                     {
@@ -133,7 +133,7 @@ public class leaderboard : MonoBehaviour
 
                         Transform newCont = Instantiate(scoreCont.transform,content.transform);
     
-                        newCont.transform.localPosition = new Vector3(scoreCont.transform.localPosition.x,scoreCont.transform.localPosition.y,0);
+                        newCont.localPosition = new Vector3(scoreCont.transform.localPosition.x,scoreCont.transform.localPosition.y,0);
                         newCont.gameObject.SetActive(true);
                         newCont.name ="newScoreContainer";
 
@@ -163,12 +163,12 @@ public class leaderboard : MonoBehaviour
     {
   
         string url = baseUrl+urlEnd+"?" ;
-        List<string> abc=new List<string>();
-        foreach(KeyValuePair<string, string> val1 in val)
+        List<string> pairs=new List<string>();
+        foreach(KeyValuePair<string, string> pair in val)
         {
-          abc.Add(val1.Key+"="+val1.Value);
+          pairs.Add(pair.Key+"="+pair.Value);
         }
-        url+=string.Join("&", abc.ToArray());
+        url+=string.Join("&", pairs.ToArray());
 
         return url;
 

@@ -139,7 +139,7 @@ public class levelScroll : MonoBehaviour
             scaleVal -= 0.166f;
             
 
-            gettingSmaller.transform.DOScale(new Vector3(scaleVal, scaleVal), 0.2f);
+            gettingSmaller.DOScale(new Vector3(scaleVal, scaleVal), 0.2f);
 
         }
          scaleVal = 1;
@@ -147,12 +147,12 @@ public class levelScroll : MonoBehaviour
         {
             Transform gettingSmaller = transform.Find("level" + i);
             scaleVal-=0.166f;
-            gettingSmaller.transform.DOScale(new Vector3(scaleVal, scaleVal), 0.2f);
+            gettingSmaller.DOScale(new Vector3(scaleVal, scaleVal), 0.2f);
         }
 
         Transform moveToFrontLevel = transform.Find("level" + levelNumber);
         moveToFrontLevel.SetSiblingIndex(this.transform.childCount - 1);
-        moveToFrontLevel.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+        moveToFrontLevel.localScale = new Vector3(1.0f, 1.0f, 1.0f);
     }
     public void OnPointRelease()
     {
@@ -160,7 +160,7 @@ public class levelScroll : MonoBehaviour
 
         Transform moveToFrontLevel = transform.Find("level" + levelNumber);
         moveToFrontLevel.SetSiblingIndex(this.transform.childCount - 1);
-        moveToFrontLevel.transform.DOScale(new Vector3(1, 1, 1), 0.2f);
+        moveToFrontLevel.DOScale(new Vector3(1, 1, 1), 0.2f);
         frame.gameObject.SetActive(true);
 
 

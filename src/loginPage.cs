@@ -240,13 +240,13 @@ public class loginPage : MonoBehaviour
     {
   
         string url = server.GetComponent<serverManager>().baseUrl+urlEnd+"?data={" ;
-        List<string> abc=new List<string>();
-        foreach(KeyValuePair<string, string> val1 in val)
+        List<string> pairs=new List<string>();
+        foreach(KeyValuePair<string, string> pair in val)
         {
           // Values are escaped as JSON strings, and the whole list for the query string.
-          abc.Add("\""+val1.Key +"\""+":"+"\""+ val1.Value.Replace("\\", "\\\\").Replace("\"", "\\\"")+"\"");
+          pairs.Add("\""+pair.Key +"\""+":"+"\""+ pair.Value.Replace("\\", "\\\\").Replace("\"", "\\\"")+"\"");
         }
-        url+=System.Uri.EscapeDataString(string.Join(",", abc.ToArray()));
+        url+=System.Uri.EscapeDataString(string.Join(",", pairs.ToArray()));
         url+="}";
         return url;
 

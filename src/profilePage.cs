@@ -62,23 +62,23 @@ public class profilePage : MonoBehaviour
 
         pointText.text = "points - " + PlayerPrefs.GetString("score");
         gamePlayedText.text = "Games Played - " + PlayerPrefs.GetString("gamePlayed");
-        float per1 = 0;
+        float gameWinPercent = 0;
         // float.Parse throws on an empty or non-numeric string, so these keys must already hold
         // numbers before the page is enabled.
         if (float.Parse(PlayerPrefs.GetString("gamePlayed")) != 0)
         {
             // The zero check guards the division; e.g. 3 won of 4 played gives 75, shown as
             // "75.0%".
-            per1 = float.Parse(PlayerPrefs.GetString("gameWon")) / float.Parse(PlayerPrefs.GetString("gamePlayed")) * 100;
+            gameWinPercent = float.Parse(PlayerPrefs.GetString("gameWon")) / float.Parse(PlayerPrefs.GetString("gamePlayed")) * 100;
         }
-        winPercGameText.text = "Win Percentage in Game - " + per1.ToString("N1") + "%";
-        float per2 = 0;
+        winPercGameText.text = "Win Percentage in Game - " + gameWinPercent.ToString("N1") + "%";
+        float roundWinPercent = 0;
         // Same guard for rounds; with no rounds played the rate stays 0.
         if (float.Parse(PlayerPrefs.GetString("roundPlayed")) != 0)
         {
-            per2 = float.Parse(PlayerPrefs.GetString("roundWon")) / float.Parse(PlayerPrefs.GetString("roundPlayed")) * 100;
+            roundWinPercent = float.Parse(PlayerPrefs.GetString("roundWon")) / float.Parse(PlayerPrefs.GetString("roundPlayed")) * 100;
         }
-        winPercRoundText.text = "Win Percentage in Round - " + per2.ToString("N1") + "%";
+        winPercRoundText.text = "Win Percentage in Round - " + roundWinPercent.ToString("N1") + "%";
         // Medal counts are shown as stored strings, with no parsing.
         goldNo.text = PlayerPrefs.GetString("gold");
         silverNo.text = PlayerPrefs.GetString("silver");
